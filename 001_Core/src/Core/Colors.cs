@@ -1,0 +1,9 @@
+namespace Core
+{
+	public struct ColorRGB
+	{
+		public byte r { get; set; }
+		public byte g { get; set; }
+		public byte b { get; set; }
+	}
+}

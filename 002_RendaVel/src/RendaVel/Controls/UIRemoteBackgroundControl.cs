@@ -1,0 +1,209 @@
+using Core;
+using RendaVel.Helper;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace RendaVel.Controls
+{
+    public class UIRemoteBackgroundControl : UIBaseControl
+    {
+
+
+        private ImageBackControl image;
+        private ImageBackControl image2;
+
+        private MemoryStream ms1;
+        private MemoryStream ms2;
+
+        private Task switchImageTask;
+        private Task switchImage2Task;
+
+        private static object _lock = new Object();
+
+        private bool busy;
+
+        private byte[] lastImage;
+
+        private byte[] array1;
+        private byte[] array2;
+
+        private Task updateLastImage;
+
+
+        public UIRemoteBackgroundControl(RemoteBackgroundControl remoteControl) : base(null, remoteControl)
+        {
+            this.layoutControl.Tapped -= LayoutControl_Tapped;
+
+
+            this.ms1 = new MemoryStream(remoteControl.Image);
+
+
+            ImageSource source = ImageSource.FromStream(() => this.ms1);
+
+            this.image = new ImageBackControl
+            {
+                Source = source,
+                Aspect = Aspect.AspectFit,
+                IsActive = true
+            };
+
+            this.image2 = new ImageBackControl
+            {
+                Aspect = Aspect.AspectFit,
+                IsActive = false
+            };
+
+
+            var height = App.ScreenHeight;
+            var width = App.ScreenWidth;
+
+
+            this.image.HeightRequest = height;
+            this.image.WidthRequest = width;
+
+            this.image2.HeightRequest = height;
+            this.image2.WidthRequest = width;
+
+            this.layoutControl.Children.Add(this.image,
+                Constraint.RelativeToParent(parent =>
+                {
+                    return 0;
+                }),
+                Constraint.RelativeToParent(parent =>
+                {
+                    return 0;
+                }));
+            this.layoutControl.Children.Add(this.image2,
+                Constraint.RelativeToParent(parent =>
+                {
+                    return 0;
+                }),
+                Constraint.RelativeToParent(parent =>
+                {
+                    return 0;
+                }));
+
+
+            this.Content = this.layoutControl;
+
+
+
+        }
+
+
+        public void UpdateImage(ControlProperties props)
+        {
+            byte[] newImage = null;
+            if (this.layoutControl.IdLayout == props.IdLayout && this.layoutControl.IdControl == props.IdControl)
+            {
+                newImage = props.Image;
+            }
+            else
+            {
+                return;
+            }
+            this.lastImage = newImage;
+
+
+            if (!this.busy)
+            {
+
+                this.busy = true;
+
+                if (this.switchImageTask == null)
+                {
+                    this.array2 = newImage;
+                    this.ms2 = new MemoryStream(newImage);
+                    this.ms2.Flush();
+
+
+                    ImageSource source2 = ImageSource.FromStream(() => this.ms2);
+                    this.image2.Source = source2;
+                    this.image2.IsActive = true;
+
+                    this.switchImageTask = Task.Factory.StartNew(() =>
+                    {
+                        if (this.switchImage2Task != null)
+                        {
+                            this.switchImage2Task.Wait();
+                        }
+                        Task.Delay(250).Wait();
+
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            this.image.IsActive = false;
+                            this.switchImage2Task = null;
+                            this.busy = false;
+
+                        });
+                        Task.Delay(10).Wait();
+
+
+
+                    }, TaskCreationOptions.LongRunning);
+                }
+                else
+                {
+                    if (this.switchImage2Task == null)
+                    {
+                        this.array1 = newImage;
+                        this.ms1 = new MemoryStream(newImage);
+                        this.ms1.Flush();
+
+                        ImageSource source = ImageSource.FromStream(() => this.ms1);
+                        this.image.Source = source;
+                        this.image.IsActive = true;
+
+                        this.switchImage2Task = Task.Factory.StartNew(() =>
+                        {
+                            this.switchImageTask.Wait();
+                            Task.Delay(250).Wait();
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                this.image2.IsActive = false;
+                                this.switchImageTask = null;
+                                this.busy = false;
+
+                            });
+                            Task.Delay(10).Wait();
+                        }, TaskCreationOptions.LongRunning);
+                    }
+                }
+
+
+
+
+            }
+            else
+            {
+                if (this.updateLastImage == null)
+                {
+                    this.updateLastImage = Task.Factory.StartNew(() =>
+                    {
+                        while (this.busy)
+                        {
+                            Task.Delay(100).Wait();
+                        }
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+
+                            if (this.lastImage != this.array1 && this.lastImage != this.array2)
+                            {
+                                this.UpdateImage(props);
+                            }
+
+                            this.updateLastImage = null;
+
+                        });
+
+                    }, TaskCreationOptions.LongRunning);
+                }
+
+            }
+
+        }
+
+    }
+}

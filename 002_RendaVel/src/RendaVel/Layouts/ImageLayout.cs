@@ -1,0 +1,64 @@
+using System;
+using Xamarin.Forms;
+using Core;
+using RendaVel.Controls;
+using MR.Gestures;
+
+namespace RendaVel.Layouts
+{
+    public class ImageLayout : BaseLayout
+    {
+        public UIRemoteBackgroundControl RemoteControl;
+        protected string idControl { get; private set; }
+        protected Core.Point point { get; private set; }
+        protected double refactorX { get; private set; }
+        protected double refactorY { get; private set; }
+
+        public ImageLayout(Client.Client client, string idLayout, string idControl, RemoteBackgroundControl control, ColorRGB colorBackGround) : base(client, idLayout, colorBackGround)
+        {
+            if (control.BackgroundColor != null)
+            {
+                var color = (ColorRGB)control.BackgroundColor;
+                this.BackgroundColor = Color.FromRgb((int)color.r, (int)color.g, (int)color.b);
+            }
+            this.idControl = idControl;
+            this.Tapping += ImageLayout_Tapping;
+            Tapped += ImageLayout_Tapped;
+            this.VerticalOptions = LayoutOptions.FillAndExpand;
+            this.HorizontalOptions = LayoutOptions.FillAndExpand;
+        }
+
+        private void ImageLayout_Tapping(object sender, TapEventArgs e)
+        {
+            refactorX = (1366 / App.ScreenWidth);
+            refactorY = (768 / App.ScreenHeight);
+            int xImage;
+            int yImage = 0;
+            double[] position = new double[3];
+            position = GetInfo();
+            var y = e.Touches[0].Y;
+            var x = e.Touches[0].X;
+            var currentScale = position[0];
+            var xOffset = position[1];
+            var yOffset = position[2];
+            if (currentScale != 0)
+            {
+                try
+                {
+                    xImage = Convert.ToInt32((x * refactorX));
+                    yImage = Convert.ToInt32((y * refactorY));                    
+                    point = new Core.Point(xImage, yImage);
+                }
+                catch (OverflowException)
+                {
+
+                }                
+            }            
+        }
+
+        private async void ImageLayout_Tapped(object sender, TapEventArgs e)
+        {             
+            await tcpClient.SendTapOnImage(new ClickEventArgs(idLayout, idControl, point));
+        }      
+    }    
+}

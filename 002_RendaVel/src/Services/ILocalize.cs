@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace RendaVel.Services
+{
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+    }
+}
