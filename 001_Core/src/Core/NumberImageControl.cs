@@ -4,9 +4,9 @@ namespace Core
 {
     public class NumberImageControl : BaseControl
     {
-        public decimal FirstTermOfValidity { get; set; }
+        public double FirstTermOfValidity { get; set; }
 
-        public decimal SecondTermOfValidity { get; set; }
+        public double SecondTermOfValidity { get; set; }
 
         public ConditionValidity ConditionValidity { get; set; }
 

@@ -19,7 +19,7 @@ namespace Core
 
         public enum VMeterType
         {
-            Car, Truck, Motorbike, Pedal, Time
+            BrakeMaxPressure, ParkingValue, SpringActingTime, ChangingLane, CarBraking
         }
 
         public enum VMeterSize
@@ -37,7 +37,7 @@ namespace Core
             get { return type; }
             set {
                 type = value;
-                if (value == VMeterType.Car ||value==VMeterType.Motorbike ||value==VMeterType.Truck)
+                if (value == VMeterType.BrakeMaxPressure ||value==VMeterType.SpringActingTime ||value==VMeterType.ParkingValue)
                 {
                     Size = VMeterSize.Big;
                 }

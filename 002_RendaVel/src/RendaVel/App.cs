@@ -38,16 +38,16 @@ namespace RendaVel
 			string fileName = i.ToString ("0000") + ".png";
 			string imgUrl = path + fileName;
 			ImageSource src=null;
-			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.VMBIG)) {
+			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.Big)) {
 				List<ImageSource> temp = new List<ImageSource> ();
 				for (int k = 0; k < fotogrammi + 1; k++) {
 					string pippo = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
 					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (pippo));
 					temp.Add (src);
 				}
-				VMeterUrl.Add (Core.VMeterControl.VMeterSize.VMBIG, temp);
+				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Big, temp);
 			}
-			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.VMSMALL)) {
+			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.Small)) {
 				
 				List<ImageSource> temp = new List<ImageSource> ();
 				src = null;
@@ -60,7 +60,7 @@ namespace RendaVel
 					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (pippo));
 					temp.Add (src);
 				}
-				VMeterUrl.Add (Core.VMeterControl.VMeterSize.VMSMALL, temp);
+				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Small, temp);
 			}
 
 

@@ -247,7 +247,7 @@ namespace RendaVel.Layouts
 
             switch (container.PositionContainer)
             {
-                case MainButtons.Position.top:
+                case MainButtons.Position.Bottom:
                     if (e.Direction == Direction.Up)
                     {
                         container.AnimateMainButton(true);
@@ -257,7 +257,7 @@ namespace RendaVel.Layouts
                         container.AnimateMainButton(false);                        
                     }
                     break;
-                case MainButtons.Position.left:
+                case MainButtons.Position.Left:
                     if (e.Direction == Direction.Right)
                     {
                         container.AnimateMainButton(true);                                                               
@@ -267,7 +267,7 @@ namespace RendaVel.Layouts
                         container.AnimateMainButton(false);                        
                     }
                     break;
-                case MainButtons.Position.right:
+                case MainButtons.Position.Right:
                     if (e.Direction == Direction.Left)
                     {
                         container.AnimateMainButton(true);                        

@@ -18,7 +18,7 @@ namespace RendaVel.Pages.Main
         private IList<UIMainButton> uiMainButtons = new List<UIMainButton>();
         private double moltiplicatore = 1;
 
-        public MainButtonContainer(Client.Client myClient, bool visibility, MainButtons.Position position = MainButtons.Position.top)
+        public MainButtonContainer(Client.Client myClient, bool visibility, MainButtons.Position position = MainButtons.Position.Bottom)
         {
             IsVisible = visibility;
 
@@ -33,7 +33,7 @@ namespace RendaVel.Pages.Main
             VerticalOptions = LayoutOptions.Center;
             HorizontalOptions = LayoutOptions.Center;
 
-            if (PositionContainer == MainButtons.Position.top)
+            if (PositionContainer == MainButtons.Position.Bottom)
             {
                 this.HeightRequest = 60 * moltiplicatore;
             }
@@ -48,7 +48,7 @@ namespace RendaVel.Pages.Main
             var heightStack = 0.0;
             var orientation = StackOrientation.Horizontal;         
 
-            if (PositionContainer == MainButtons.Position.top)
+            if (PositionContainer == MainButtons.Position.Bottom)
             {
                 widthStack = 90 * moltiplicatore * 5 + (4 * 6);
                 heightStack = 60 * moltiplicatore;
@@ -86,7 +86,7 @@ namespace RendaVel.Pages.Main
 
             var iconPath = "latestversionarchive";
 
-            if (PositionContainer == MainButtons.Position.top)
+            if (PositionContainer == MainButtons.Position.Bottom)
             { 
                 mainButtons.Buttons = new List<MainButton>();
                 mainButtons.Buttons.Add(mainButtons.LL);
@@ -108,7 +108,7 @@ namespace RendaVel.Pages.Main
                     string filename = iconPath + item.BackgroundImage;
                     mainButtonControl.UpdateImage(filename, item.Id, item.Enabled, item.BlinkTime);
                 }
-                if (PositionContainer != MainButtons.Position.top)
+                if (PositionContainer != MainButtons.Position.Bottom)
                 {
                     containerButtons.WidthRequest = 46 * moltiplicatore;
                     containerButtons.HeightRequest = 48 * moltiplicatore * mainButtons.Buttons.Count + ((mainButtons.Buttons.Count - 1) * 6);
@@ -131,19 +131,19 @@ namespace RendaVel.Pages.Main
             this.IsVisible = visibility;
             switch (PositionContainer)
             {
-                case MainButtons.Position.top:
+                case MainButtons.Position.Bottom:
                     if (IsVisible)
                         await this.TranslateTo(0, 0, 400, Easing.CubicIn);
                     else                    
                         await this.TranslateTo(0, this.Height, 400, Easing.CubicOut);                    
                     break;
-                case MainButtons.Position.left:
+                case MainButtons.Position.Left:
                     if (IsVisible)
                         await this.TranslateTo(0, 0, 400, Easing.CubicIn);
                     else
                         await this.TranslateTo(-this.Width, 0, 400, Easing.CubicOut);
                     break;
-                case MainButtons.Position.right:
+                case MainButtons.Position.Right:
                     if (IsVisible)
                         await this.TranslateTo(0, 0, 400, Easing.CubicIn);
                     else
