@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using Core;
 using Client;
-using Xamarin.Forms.Xaml;
 
 using RendaVel.Layouts;
 

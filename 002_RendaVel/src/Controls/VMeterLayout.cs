@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
-using Xamarin.Forms.Xaml;
 
 namespace RendaVel.Controls
 {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using RendaVel.Interface;
-using RendaVel.ToastNotification.Toast;
-using RendaVel.ToastNotification;
-using RendaVel.SystemOfPopup.PopupSystem;
 using Client;
 using Core;
 
@@ -26,6 +23,8 @@ namespace RendaVel
 		public static double ScreenWidth;
 		public static double ScreenHeight;
 		public static double DeviceHeight;
+
+		public static string OS => Device.RuntimePlatform;
 
 		public static double StatusBarHeight;
 		public static double SoftButtonsBarHeight;

@@ -6,6 +6,7 @@ namespace RendaVel.Custom
     using Newtonsoft.Json;
     using RendaVel.Helpers;
     using Xamarin.Forms;
+    using MenuItem = Xamarin.Forms.MenuItem;
 
     public class ServerViewCell : ViewCell
     {

@@ -8,6 +8,8 @@ using Syncfusion.SfGauge.XForms;
 using RendaVel.Layouts;
 using System.Linq;
 using RendaVel.Interface;
+using RendaVel.ViewModels;
+using Point = Xamarin.Forms.Point;
 
 namespace RendaVel.Controls
 {
@@ -240,9 +242,9 @@ namespace RendaVel.Controls
 			scaleStartValueBinding.Source = gaugeVM;
 			scaleEndValueBinding.Source = gaugeVM;
 			scaleIntervalBinding.Source = gaugeVM;
-			scale1.SetBinding (Scale.StartValueProperty, scaleStartValueBinding);
-			scale1.SetBinding (Scale.EndValueProperty, scaleEndValueBinding);
-			scale1.SetBinding (Scale.IntervalProperty, scaleIntervalBinding);
+			scale1.SetBinding (Syncfusion.SfGauge.XForms.Scale.StartValueProperty, scaleStartValueBinding);
+			scale1.SetBinding (Syncfusion.SfGauge.XForms.Scale.EndValueProperty, scaleEndValueBinding);
+			scale1.SetBinding (Syncfusion.SfGauge.XForms.Scale.IntervalProperty, scaleIntervalBinding);
 
 			//Setting scale appearance
 			scale1.StartAngle = 135;
@@ -266,9 +268,9 @@ namespace RendaVel.Controls
 			scaleStartValueBindingDetail.Source = gaugeVM;
 			scaleEndValueBindingDetail.Source = gaugeVM;
 			scaleIntervalBindingDetail.Source = gaugeVM;
-			scaleDetail1.SetBinding (Scale.StartValueProperty, scaleStartValueBindingDetail);
-			scaleDetail1.SetBinding (Scale.EndValueProperty, scaleEndValueBindingDetail);
-			scaleDetail1.SetBinding (Scale.IntervalProperty, scaleIntervalBindingDetail);
+			scaleDetail1.SetBinding (Syncfusion.SfGauge.XForms.Scale.StartValueProperty, scaleStartValueBindingDetail);
+			scaleDetail1.SetBinding (Syncfusion.SfGauge.XForms.Scale.EndValueProperty, scaleEndValueBindingDetail);
+			scaleDetail1.SetBinding (Syncfusion.SfGauge.XForms.Scale.IntervalProperty, scaleIntervalBindingDetail);
 
 			//Setting scale appearance
 			scaleDetail1.StartAngle = 135;

@@ -3,7 +3,6 @@ using Client;
 using Core;
 using Syncfusion.SfGauge.XForms;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using RendaVel.Layouts;
 
 namespace RendaVel.Pages

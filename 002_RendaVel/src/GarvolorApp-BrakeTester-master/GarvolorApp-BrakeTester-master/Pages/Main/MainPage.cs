@@ -13,6 +13,7 @@ using RendaVel.Controls;
 using Newtonsoft.Json;
 using RendaVel.Services;
 using RendaVel.Helpers;
+using Point = Xamarin.Forms.Point;
 
 namespace RendaVel.Pages.Main
 {
