@@ -153,6 +153,9 @@ namespace Xamarin.Forms
 
 		public Element Parent { get; set; }
 
+		/// <summary>The element's children, as the platform walks them.</summary>
+		public IReadOnlyList<Element> LogicalChildren => logicalChildren;
+
 		public VisualElement ParentView
 		{
 			get

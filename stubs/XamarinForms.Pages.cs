@@ -10,7 +10,7 @@ namespace Xamarin.Forms
 {
 	public class Application : Element
 	{
-		readonly List<Page> modalStack = new List<Page>();
+		internal readonly List<Page> ModalStack = new List<Page>();
 		Page mainPage;
 
 		public static Application Current { get; set; }
@@ -27,7 +27,7 @@ namespace Xamarin.Forms
 			set
 			{
 				var old = Visible;
-				modalStack.Clear();
+				ModalStack.Clear();
 				mainPage = value;
 				value.Parent = this;
 				old?.SendDisappearing();
@@ -35,7 +35,7 @@ namespace Xamarin.Forms
 			}
 		}
 
-		Page Visible => modalStack.LastOrDefault() ?? mainPage;
+		Page Visible => ModalStack.LastOrDefault() ?? mainPage;
 
 		static void Show(Page page)
 		{
@@ -46,7 +46,7 @@ namespace Xamarin.Forms
 		internal Task PushModal(Page page)
 		{
 			var old = Visible;
-			modalStack.Add(page);
+			ModalStack.Add(page);
 			page.Parent = this;
 			old?.SendDisappearing();
 			Show(page);
@@ -55,8 +55,8 @@ namespace Xamarin.Forms
 
 		internal Task<Page> PopModal()
 		{
-			var page = modalStack.Last();
-			modalStack.Remove(page);
+			var page = ModalStack.Last();
+			ModalStack.Remove(page);
 			page.SendDisappearing();
 			ModalPopped?.Invoke(this, new ModalPoppedEventArgs(page));
 			Visible?.SendAppearing();
@@ -83,6 +83,7 @@ namespace Xamarin.Forms
 	public interface INavigation
 	{
 		IReadOnlyList<Page> NavigationStack { get; }
+		IReadOnlyList<Page> ModalStack { get; }
 		Task PushAsync(Page page);
 		Task<Page> PopAsync();
 		Task PushModalAsync(Page page);
@@ -151,6 +152,7 @@ namespace Xamarin.Forms
 			NavigationPage Owner => page as NavigationPage ?? page.Parent as NavigationPage;
 
 			public IReadOnlyList<Page> NavigationStack => Owner?.Stack ?? new List<Page>();
+			public IReadOnlyList<Page> ModalStack => Application.Current.ModalStack;
 			public Task PushAsync(Page newPage) => Owner.Push(newPage);
 			public Task<Page> PopAsync() => Owner.Pop();
 			public Task PushModalAsync(Page modal) => Application.Current.PushModal(modal);

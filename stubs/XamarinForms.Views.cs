@@ -187,7 +187,7 @@ namespace Xamarin.Forms
 			public void Add(View view, Constraint xConstraint = null, Constraint yConstraint = null, Constraint widthConstraint = null, Constraint heightConstraint = null)
 			{
 				owner.constraints[view] = new[] { xConstraint, yConstraint, widthConstraint, heightConstraint };
-				Add(view);
+				base.Add(view);
 			}
 		}
 	}

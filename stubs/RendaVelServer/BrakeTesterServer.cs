@@ -1,7 +1,8 @@
 // Stand-in for the Garvolor brake tester's server program (which can't be had here): it listens on
-// 127.0.0.1, takes one connection after another, answers PIN and CAV by itself, and sends the
+// 127.0.0.1, serves each connection it takes (a probe that closes at once is harmless), answers PIN and CAV by itself, and sends the
 // lines it is given to the client that has given the right PIN.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -20,7 +21,7 @@ namespace RendaVelServer
 		readonly string archive;
 		readonly int version;
 		readonly object gate = new object();
-		TcpClient current;
+		readonly List<TcpClient> clients = new List<TcpClient>();
 		Stream validated;
 
 		/// <summary>Each frame the client sends, as one line: CODE json.</summary>
@@ -42,12 +43,12 @@ namespace RendaVelServer
 			new Thread(AcceptLoop) { IsBackground = true }.Start();
 		}
 
-		/// <summary>Stops listening and drops the connected client.</summary>
+		/// <summary>Stops listening and drops the connected clients.</summary>
 		public void Stop()
 		{
 			listener.Stop();
 			lock (gate)
-				current?.Dispose();
+				clients.ForEach(c => c.Dispose());
 		}
 
 		void AcceptLoop()
@@ -64,34 +65,37 @@ namespace RendaVelServer
 					return;
 				}
 				lock (gate)
-					current = client;
-				Serve(client);
+					clients.Add(client);
+				new Thread(() => Serve(client)) { IsBackground = true }.Start();
 			}
 		}
 
 		void Serve(TcpClient client)
 		{
-			using (client)
+			Stream stream = null;
+			try
 			{
-				var stream = client.GetStream();
-				try
+				stream = client.GetStream();
+				while (true)
 				{
-					while (true)
-					{
-						var (code, json) = Frames.ReadAsync(stream).GetAwaiter().GetResult();
-						FrameReceived?.Invoke((code + " " + json).TrimEnd());
-						Answer(stream, code, json);
-					}
+					var (code, json) = Frames.ReadAsync(stream).GetAwaiter().GetResult();
+					FrameReceived?.Invoke((code + " " + json).TrimEnd());
+					Answer(stream, code, json);
 				}
-				catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+			}
+			catch (Exception)
+			{
+				// the client went away, or the server was stopped
+			}
+			finally
+			{
+				lock (gate)
 				{
+					clients.Remove(client);
+					if (validated == stream)
+						validated = null;
 				}
-				finally
-				{
-					lock (gate)
-						if (validated == stream)
-							validated = null;
-				}
+				client.Dispose();
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace RendaVel.Helpers
 	{
 		private static readonly object _lock = new object();
 
-		private static string filePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RendaVel", "Settings.json");
+		private static string filePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "RendaVel", "Settings.json");
 
 		private static Dictionary<string, string> load()
 		{
