@@ -199,7 +199,7 @@ namespace RendaVel.Layouts
             Core.MenuItem menuItemServer = new Core.MenuItem(2.ToString(), AppResources.ServerList);
             menuItems.Add(menuItemServer);
 
-            menuItemsFromMainPage.AddRange(mi);
+            menuItemsFromMainPage = mi;
             menuItems.AddRange(mi);
 
             await Task.Factory.StartNew(async () => {
