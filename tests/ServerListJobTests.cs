@@ -49,6 +49,10 @@ namespace RendaVel.Tests
 				await Until(() => driver.List.Cells.Count == 2 && !driver.List.IsRefreshing, "saved and probed listed");
 				Assert.Equal(new[] { "127.0.0.2", "127.0.0.1" }, driver.List.Cells.Select(c => ((ServerInfo)c.BindingContext).IPAddress));
 				Assert.Contains(Tree(driver.List.Cells[0]).OfType<Label>(), l => l.Text == "1111");
+
+				await OnMain(() => RendaVel.Helpers.Settings.SetString("ServerInfoList", Newtonsoft.Json.JsonConvert.SerializeObject(new[] { Saved("127.0.0.3", 2222, "Banco 2") })));
+				await OnMain(() => { driver.App.SendSleep(); driver.App.SendResume(); });
+				await Until(() => driver.List.Cells.Count == 1 && ((ServerInfo)driver.List.Cells[0].BindingContext).IPAddress == "127.0.0.3", "list refreshed on resume");
 			}
 		}
 
