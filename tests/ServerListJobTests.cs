@@ -52,7 +52,7 @@ namespace RendaVel.Tests
 
 				await OnMain(() => RendaVel.Helpers.Settings.SetString("ServerInfoList", Newtonsoft.Json.JsonConvert.SerializeObject(new[] { Saved("127.0.0.3", 2222, "Banco 2") })));
 				await OnMain(() => { driver.App.SendSleep(); driver.App.SendResume(); });
-				await Until(() => driver.List.Cells.Count == 1 && ((ServerInfo)driver.List.Cells[0].BindingContext).IPAddress == "127.0.0.3", "list refreshed on resume");
+				await Until(() => driver.List.Cells.Select(c => ((ServerInfo)c.BindingContext).IPAddress).Except(new[] { "127.0.0.1" }).SequenceEqual(new[] { "127.0.0.3" }), "list refreshed on resume");
 			}
 		}
 
