@@ -401,14 +401,10 @@ namespace Xamarin.Forms
 	public class PinchGestureRecognizer : GestureRecognizer
 	{
 		public event EventHandler<PinchGestureUpdatedEventArgs> PinchUpdated;
-
-		public void SendPinch(PinchGestureUpdatedEventArgs e) => PinchUpdated?.Invoke(this, e);
 	}
 
 	public class PanGestureRecognizer : GestureRecognizer
 	{
 		public event EventHandler<PanUpdatedEventArgs> PanUpdated;
-
-		public void SendPan(PanUpdatedEventArgs e) => PanUpdated?.Invoke(this, e);
 	}
 }
