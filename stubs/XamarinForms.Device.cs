@@ -87,6 +87,7 @@ namespace Xamarin.Forms
 		public static readonly Color Red = FromHex("#FF0000");
 		public static readonly Color Silver = FromHex("#C0C0C0");
 		public static readonly Color Teal = FromHex("#008080");
+		public static readonly Color Yellow = FromHex("#FFFF00");
 
 		public static Color FromRgba(double r, double g, double b, double a)
 			=> new Color(Math.Clamp(r, 0, 1), Math.Clamp(g, 0, 1), Math.Clamp(b, 0, 1), Math.Clamp(a, 0, 1));

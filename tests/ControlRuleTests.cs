@@ -36,6 +36,12 @@ namespace RendaVel.Tests
 						}));
 				}
 
+				var empty = new NumberImageControl { IdControl = "n2", FirstTermOfValidity = 2, SecondTermOfValidity = 4, BackgroundColor = new ColorRGB() };
+				var waiting = await OnMain(() => new UINumberImageControls(new List<NumberImageControl> { empty }, null).Single());
+				Assert.Null(waiting.layoutControl.Children.OfType<Label>().Single().Text);
+				await OnMain(() => waiting.UpdateValue(3, empty));
+				Assert.Equal(("3", Yellow), (waiting.layoutControl.Children.OfType<Label>().Single().Text, waiting.layoutControl.BackgroundColor));
+
 				var squares = new NumberImageControl { DoubleValue = 1, FirstTermOfValidity = 2, SecondTermOfValidity = 4 };
 				await OnMain(() => new UINumberImageControls(new List<NumberImageControl> { squares }, null));
 				Assert.Equal("/pics/squares/red_display.png", squares.IDImageLocalRepository);
@@ -66,7 +72,12 @@ namespace RendaVel.Tests
 				}, paths);
 
 				await OnMain(() => controls[1].UpdateValue(20, small));
-				Assert.Equal(("latestversionarchive/pics/vmeter/small/VMS0002.png", "latestversionarchive/pics/vmeter/scales/SR0350.png"), (controls[1].FotogramPath, controls[1].ScalePath));
+				Assert.Equal(("latestversionarchive/pics/vmeter/small/VMS0040.png", "latestversionarchive/pics/vmeter/scales/SR0025.png"), (controls[1].FotogramPath, controls[1].ScalePath));
+
+				var parking = new VMeterControl { IdControl = "v3", Type = VMeterControl.VMeterType.ParkingValue, Side = VMeterControl.VMeterSide.Left };
+				var fixedScales = await OnMain(() => new UIVMeterControls(new List<VMeterControl> { parking, big }, null, null).First());
+				await OnMain(() => fixedScales.UpdateValue(400, parking));
+				Assert.Equal(("latestversionarchive/pics/vmeter/big/VMB0040.png", "latestversionarchive/pics/vmeter/scales/BL0700.png"), (fixedScales.FotogramPath, fixedScales.ScalePath));
 			}
 		}
 
@@ -78,12 +89,12 @@ namespace RendaVel.Tests
 				var definition = new GaugeControl { IdControl = "g1", StartValue = 0, EndValue = 300, Interval = 20, VisibilityValue = true, UnitOfMeasurement = "bar", IntermediateValues = new List<double> { 50, 100 } };
 				var control = await OnMain(() => new UIGaugeControls(new List<GaugeControl> { definition }, null, null).Single());
 				var gauge = Tree(control).OfType<SfCircularGauge>().Single();
-				var ends = await OnMain(() => new[] { 30, 60, 120 }.Select(value =>
+				var ends = await OnMain(() => new[] { 30, 60, 120, 300 }.Select(value =>
 				{
 					control.UpdateValue(value, definition);
 					return (gauge.Scales[1].EndValue, gauge.Scales[2].EndValue, gauge.Scales[1].Pointers[0].Value, gauge.Headers[0].Text);
 				}).ToList());
-				Assert.Equal(new[] { (50d, 50d, 30d, "30 bar"), (100d, 100d, 60d, "60 bar"), (300d, 300d, 120d, "120 bar") }, ends);
+				Assert.Equal(new[] { (50d, 50d, 30d, "30 bar"), (100d, 100d, 60d, "60 bar"), (300d, 300d, 120d, "120 bar"), (300d, 300d, 300d, "300 bar") }, ends);
 				Assert.Equal((0d, 20d, 10d), (gauge.Scales[1].StartValue, gauge.Scales[1].Interval, gauge.Scales[2].Interval));
 			}
 		}

@@ -40,10 +40,15 @@ namespace RendaVel.Tests
 			return await OnMain(() => (T)((Xamarin.Forms.RelativeLayout)page.Content).Children[0]);
 		}
 
+		/// <summary>Loads the image as a renderer does: each load opens the source's stream, reads it to the end and closes it.</summary>
 		static byte[] Bytes(ImageSource source)
 		{
-			var stream = (MemoryStream)((StreamImageSource)source).Stream();
-			return stream.ToArray();
+			using (var stream = ((StreamImageSource)source).Stream())
+			using (var read = new MemoryStream())
+			{
+				stream.CopyTo(read);
+				return read.ToArray();
+			}
 		}
 
 		[Fact]
@@ -75,7 +80,9 @@ namespace RendaVel.Tests
 				await driver.StartApp(server);
 				CrossPermissions.Current.Answer = PermissionStatus.Denied;
 				await driver.Connect(server, "1234");
-				var alerts = new[] { NextDialog(), NextDialog() }.Select(a => (a.Title, a.Message));
+				var dialogs = new[] { NextDialog(), NextDialog() };
+				dialogs[1].SetResult(dialogs[1].Cancel);
+				var alerts = dialogs.Select(a => (a.Title, a.Message));
 				Assert.Equal(new[] { (AppResources.PermissionStorageTitle, AppResources.PermissionStorageMessage), (AppResources.PermissionStorageTitle, AppResources.PermissionStorageUnzip) }, alerts);
 				await Until(() => driver.Current is ServerList, "back on the list");
 
@@ -84,6 +91,7 @@ namespace RendaVel.Tests
 				await driver.Connect(server, "1234");
 				var alert = NextDialog();
 				Assert.Equal((AppResources.Error, AppResources.ArchiveError), (alert.Title, alert.Message));
+				alert.SetResult(alert.Cancel);
 				await Until(() => driver.Current is ServerList, "back on the list");
 				Assert.False(Settings.Contains("latestversionarchive"));
 			}
@@ -124,18 +132,26 @@ namespace RendaVel.Tests
 				var label = layout.Controls.Single().layoutControl.Children.OfType<Label>().Single();
 				await Until(() => !layout.ControlsGauge.Single().IsVisible, "values applied");
 				Assert.Equal(("Pronto", Color.Red), (label.Text, label.TextColor));
-				Assert.Equal(new byte[] { 1, 1 }, Bytes(layout.Controls.Single().layoutControl.Children.OfType<Image>().Single().Source));
+				var keyImage = layout.Controls.Single().layoutControl.Children.OfType<Image>().Single().Source;
+				Assert.All(new[] { Bytes(keyImage), Bytes(keyImage) }, bytes => Assert.Equal(new byte[] { 1, 1 }, bytes));
 				var number = layout.ControlsNumber.Single();
 				Assert.Equal(("4.5", Color.FromRgb(47, 174, 0)), (number.layoutControl.Children.OfType<Label>().Single().Text, number.layoutControl.BackgroundColor));
 				var vmeter = layout.ControlsVMeter.Single();
-				Assert.Equal(("latestversionarchive/pics/vmeter/small/VMS0004.png", "latestversionarchive/pics/vmeter/scales/SL0350.png"), (vmeter.FotogramPath, vmeter.ScalePath));
-				Assert.Equal(4, Tree(vmeter).OfType<VMeterLayoutLevel>().Single(l => l.IsActive).NumberLevel);
+				Assert.Equal(("latestversionarchive/pics/vmeter/small/VMS0030.png", "latestversionarchive/pics/vmeter/scales/SL0050.png"), (vmeter.FotogramPath, vmeter.ScalePath));
+				Assert.Equal(30, Tree(vmeter).OfType<VMeterLayoutLevel>().Single(l => l.IsActive).NumberLevel);
 				var gauge = Tree(layout.ControlsGauge.Single()).OfType<SfCircularGauge>().Single();
 				Assert.Equal((70d, 100d, "daN"), (gauge.Scales[1].Pointers[0].Value, gauge.Scales[1].EndValue, gauge.Headers[0].Text));
 
 				var image = await Shown<ImageLayout>(driver, page, ImageLayout(new byte[] { 7 }));
 				driver.Send("SNV", new ControlProperties { IdLayout = "L1", IdControl = "bg", Image = new byte[] { 8, 8 } });
 				await Until(() => Tree(image.RemoteControl).OfType<ImageBackControl>().Count(i => i.IsActive) == 1 && Bytes(Tree(image.RemoteControl).OfType<ImageBackControl>().Single(i => i.IsActive).Source)[0] == 8, "image swapped");
+
+				foreach (var next in new byte[] { 9, 10, 11 })
+				{
+					driver.Send("SNV", new ControlProperties { IdLayout = "L1", IdControl = "bg", Image = new[] { next } });
+					await Task.Delay(60);
+				}
+				await Until(() => Tree(image.RemoteControl).OfType<ImageBackControl>().Count(i => i.IsActive) == 1 && Bytes(Tree(image.RemoteControl).OfType<ImageBackControl>().Single(i => i.IsActive).Source)[0] == 11, "newest image shown");
 			}
 		}
 
@@ -146,11 +162,12 @@ namespace RendaVel.Tests
 			using (driver)
 			{
 				await Shown<ControlsLayout>(driver, page, ControlsLayout());
-				driver.Send("SMB", new MainButtons(new MainButton("ll", "/pics/keys/k1.png", true), new MainButton("l", "/pics/keys/k2.png", false), new MainButton("c", "/pics/keys/k1.png", true, 100), new MainButton("r", "/pics/keys/k1.png", true), new MainButton("rr", "/pics/keys/k2.png", true)));
+				var set = new MainButtons(new MainButton("ll", "/pics/keys/k1.png", true), new MainButton("l", "/pics/keys/k2.png", false), new MainButton("c", "/pics/keys/k1.png", true, 100), new MainButton("r", "/pics/keys/k1.png", true), new MainButton("rr", "/pics/keys/k2.png", true));
+				driver.Send("SMB", set);
 				Assert.Equal("", driver.NextFrame("MBA"));
 				var buttons = await OnMain(() => Tree(page.MainButtonContainer).OfType<UIMainButton>().ToList());
 				Assert.Equal(new[] { "ll", "l", "c", "r", "rr" }, buttons.Select(b => b.idButton));
-				Assert.Equal(new byte[] { 2, 2 }, Bytes(buttons[1].image1.Source));
+				Assert.All(new[] { Bytes(buttons[1].image1.Source), Bytes(buttons[1].image1.Source) }, bytes => Assert.Equal(new byte[] { 2, 2 }, bytes));
 				Assert.Equal(new[] { 1, 0.2, 1, 1, 1 }, buttons.Select(b => b.image1.Opacity));
 				await Until(() => !buttons[2].image1.IsVisible, "blink off");
 				await Until(() => buttons[2].image1.IsVisible, "blink on");
@@ -158,6 +175,10 @@ namespace RendaVel.Tests
 
 				await OnMain(() => { buttons[1].SendTapped(new TapEventArgs()); buttons[3].SendTapped(new TapEventArgs()); });
 				Assert.StartsWith("{\"Sender\":{\"Id\":\"r\"", driver.NextFrame("TMB"));
+
+				driver.Send("SMB", set);
+				Assert.Equal("", driver.NextFrame("MBA"));
+				Assert.Equal(new[] { "ll", "l", "c", "r", "rr" }, await OnMain(() => Tree(page.MainButtonContainer).OfType<UIMainButton>().Select(b => b.idButton).ToList()));
 			}
 		}
 

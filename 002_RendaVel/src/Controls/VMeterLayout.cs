@@ -56,7 +56,7 @@ namespace RendaVel.Controls
             IsActive = false;
         }
 
-        public VMeterLayoutLevel (int num)
+        public VMeterLayoutLevel (int num) : this()
         {
             NumberLevel = num;
         }

@@ -50,7 +50,9 @@ namespace RendaVel.Host
 					var extracted = 0;
 					foreach (var entry in zip.Entries)
 					{
-						var target = Path.Combine(archive, entry.FullName);
+						var target = Path.GetFullPath(Path.Combine(archive, entry.FullName));
+						if (!target.StartsWith(Path.GetFullPath(archive) + Path.DirectorySeparatorChar))
+							throw new IOException("Voce fuori dalla cartella dell'archivio: " + entry.FullName);
 						Directory.CreateDirectory(Path.GetDirectoryName(target));
 						if (entry.Name.Length > 0)
 							entry.ExtractToFile(target, true);

@@ -95,7 +95,7 @@ namespace RendaVel.Controls
                 }
                 if (numberControl.DoubleValue <= numberControl.SecondTermOfValidity)
                 {
-                    if (numberControl.DoubleValue > numberControl.FirstTermOfValidity)
+                    if (numberControl.DoubleValue >= numberControl.FirstTermOfValidity)
                     {
                         setAlert(Alert.Yellow, numberControl);
 
@@ -116,7 +116,7 @@ namespace RendaVel.Controls
                 }
                 if (numberControl.DoubleValue <= numberControl.SecondTermOfValidity)
                 {
-                    if (numberControl.DoubleValue > numberControl.FirstTermOfValidity)
+                    if (numberControl.DoubleValue >= numberControl.FirstTermOfValidity)
                     {
                         setAlert(Alert.Yellow, numberControl);
 
@@ -142,14 +142,14 @@ namespace RendaVel.Controls
 
 
 
-            double value = (double)numberControl.DoubleValue;
+            double? value = numberControl.DoubleValue;
 
             NumberFormatInfo provider = new NumberFormatInfo();
 
             provider.NumberDecimalSeparator = ".";
 
 
-            this.label.Text = value.ToString(provider);
+            this.label.Text = value?.ToString(provider);
 
             this.layoutControl.Children.Add(
                    this.label,

@@ -40,7 +40,7 @@ namespace RendaVel.Controls
             this.ms1 = new MemoryStream(remoteControl.Image);
 
 
-            ImageSource source = ImageSource.FromStream(() => this.ms1);
+            ImageSource source = ImageSource.FromStream(() => new MemoryStream(remoteControl.Image));
 
             this.image = new ImageBackControl
             {
@@ -119,7 +119,7 @@ namespace RendaVel.Controls
                     this.ms2.Flush();
 
 
-                    ImageSource source2 = ImageSource.FromStream(() => this.ms2);
+                    ImageSource source2 = ImageSource.FromStream(() => new MemoryStream(newImage));
                     this.image2.Source = source2;
                     this.image2.IsActive = true;
 
@@ -152,7 +152,7 @@ namespace RendaVel.Controls
                         this.ms1 = new MemoryStream(newImage);
                         this.ms1.Flush();
 
-                        ImageSource source = ImageSource.FromStream(() => this.ms1);
+                        ImageSource source = ImageSource.FromStream(() => new MemoryStream(newImage));
                         this.image.Source = source;
                         this.image.IsActive = true;
 
@@ -191,6 +191,7 @@ namespace RendaVel.Controls
 
                             if (this.lastImage != this.array1 && this.lastImage != this.array2)
                             {
+                                props.Image = this.lastImage;
                                 this.UpdateImage(props);
                             }
 

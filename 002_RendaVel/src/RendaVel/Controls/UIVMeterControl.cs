@@ -115,7 +115,7 @@ namespace RendaVel.Controls
 						{
 							uiVM = vmeters[i][0];
 						}
-						if (quintupletList.Count != 0 && !IsWithFixedScales)
+						if (quintupletList.Count != 0 && !uiVM.IsWithFixedScales && i == (int)quintupletList[CurrentQuintuplet].Fifth)
 						{
 							//hier kommt jetz das quintuplet rein, mit dem das aufspringen der Skala bei gewissen Werten überprüft wird
 							if (i == (int)quintupletList[CurrentQuintuplet].Fifth)
@@ -277,7 +277,7 @@ namespace RendaVel.Controls
 			{
 				decimal currentView;
 
-				if (quintupletList.Count == 0 || IsWithFixedScales)
+				if (quintupletList.Count == 0 || IsWithFixedScales || quintupletList[CurrentQuintuplet].Fifth != vmType)
 				{
 					currentView = (decimal)currentscale[(int)vmType] / (decimal)maxFotogram;
 				}
@@ -313,7 +313,7 @@ namespace RendaVel.Controls
 				if (isFirst && !App.VMeterUrl.ContainsKey(vMeterControl.Size))
 				{
 					vMeterControl.Size.ToString();
-					App.VMeterUrl.Add(vMeterControl.Size, App.VMeterUrl[vMeterControl.Size]);
+					App.VMeterUrl.Add(vMeterControl.Size, Enumerable.Range(0, maxFotogram + 1).Select(k => ImageSource.FromFile(DependencyService.Get<ISaveFile>().GetPathImage(fotogramString + k.ToString("0000") + ".png"))).ToList());
 				}
 			}
 
@@ -340,7 +340,7 @@ namespace RendaVel.Controls
 			}
 			scaleString += vmSide == VMeterControl.VMeterSide.Left ? "L" : "R";
 
-			if (quintupletList.Count == 0 || IsWithFixedScales)
+			if (quintupletList.Count == 0 || IsWithFixedScales || quintupletList[CurrentQuintuplet].Fifth != vmType)
 			{
 				scaleString += currentscale[(int)vmType].ToString("0000") + ".png";
 			}
@@ -522,7 +522,7 @@ namespace RendaVel.Controls
 		/// Determines whether this instance is with fixed scales.
 		/// </summary>
 		/// <returns><c>true</c> if this instance is with fixed scales; otherwise, <c>false</c>.</returns>
-		public static bool IsWithFixedScales = false;
+		public bool IsWithFixedScales = false;
 
 		/// <summary>
 		/// The c quintuple list

@@ -124,12 +124,12 @@ namespace RendaVel.Helpers
                     ret = false;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        if (phoneStatus != PermissionStatus.Unknown)
+                        if (phoneStatus != PermissionStatus.Unknown && phoneStatus != PermissionStatus.Granted)
                         {
                             await Application.Current.MainPage.DisplayAlert(AppResources.PermissionPhoneTitle, AppResources.PermissionPhoneMessage, "OK");
                         }
 
-                        if (storageStatus != PermissionStatus.Unknown)
+                        if (storageStatus != PermissionStatus.Unknown && storageStatus != PermissionStatus.Granted)
                         {
                             await Application.Current.MainPage.DisplayAlert(AppResources.PermissionStorageTitle, AppResources.PermissionStorageMessage, "OK");
                         }

@@ -293,7 +293,7 @@ namespace RendaVel.Layouts
 
                 foreach (var menuItem in menuItems)
                 {                                        
-                    listAction.Add(menuItem.Label, async () => {
+                    listAction.TryAdd(menuItem.Label, async () => {
                         var m = new MenuItemEventArgs(menuItem);
                         await tcpClient.SendTapOnMenuItem(m);
                     });

@@ -99,7 +99,7 @@ namespace RendaVel.Controls
 			double valueMax = 0;
 			if (gaugeControl.IntermediateValues != null && gaugeControl.IntermediateValues.Count > 0) {
 
-				valueMax = gaugeControl.IntermediateValues.Where (i => (this.findMax(i, 0, value) > -1)).First ();
+				valueMax = gaugeControl.IntermediateValues.Where (i => (this.findMax(i, 0, value) > -1)).DefaultIfEmpty (gaugeControl.IntermediateValues.Last ()).First ();
 			}
 
 
@@ -177,6 +177,9 @@ namespace RendaVel.Controls
 				break;
 			case BaseGaugeControl.GaugeColor.White:
 				retcolor = Color.White;
+				break;
+			case BaseGaugeControl.GaugeColor.Yellow:
+				retcolor = Color.Yellow;
 				break;
 			default:
 				retcolor = Color.Black;

@@ -158,7 +158,8 @@ namespace RendaVel.Controls
 
 			if (this.blinkTime > 0 && this.oldTime != this.blinkTime) {
 				this.oldTime = this.blinkTime;
-				Device.StartTimer (TimeSpan.FromMilliseconds (this.blinkTime), this.timerElapsed);
+				var flag = ++this.flagBlink;
+				Device.StartTimer (TimeSpan.FromMilliseconds (this.blinkTime), () => flag == this.flagBlink && this.timerElapsed ());
 			}
 		}
 
@@ -172,7 +173,7 @@ namespace RendaVel.Controls
 			ms1.Flush ();
 
 			ImageSource imgSourceRif = ImageSource.FromStream (() => {
-				return ms1;
+				return new MemoryStream (arrayImage);
 			});
 
 			this.image1.Source = imgSourceRif;

@@ -113,6 +113,7 @@ namespace RendaVel.Pages.Main
                     containerButtons.WidthRequest = 46 * moltiplicatore;
                     containerButtons.HeightRequest = 48 * moltiplicatore * mainButtons.Buttons.Count + ((mainButtons.Buttons.Count - 1) * 6);
                 }               
+                this.Children.Remove(containerButtons);
                 this.Children.Add(containerButtons, Constraint.RelativeToParent((parent) => { return parent.Width / 2 - containerButtons.WidthRequest / 2; }),
                             Constraint.RelativeToParent((parent) => { return parent.Height / 2 - containerButtons.HeightRequest / 2; }));
 

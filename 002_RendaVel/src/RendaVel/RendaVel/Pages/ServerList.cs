@@ -186,7 +186,7 @@ namespace RendaVel.Pages
         {
             this.source = await Task.Run(async () =>
             {
-                source = new List<ServerInfo>();
+                var source = new List<ServerInfo>();
                 List<ServerInfo> serverAdded = null;
                 if (RendaVel.Helpers.Settings.Contains("ServerInfoList") && source.Count ==0 && RendaVel.Helpers.Settings.GetString("ServerInfoList", null) == "[]")
                 {

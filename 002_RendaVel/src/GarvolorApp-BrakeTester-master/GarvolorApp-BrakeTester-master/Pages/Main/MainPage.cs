@@ -274,6 +274,7 @@ namespace RendaVel.Pages.Main
                 ServiceFile.SaveZipProgress += ServiceFile_SaveZipProgress;
                 if (ServiceFile.SaveZipFile("archivioImmagini.zip", zip))
                 {
+                    ServiceFile.SaveZipProgress -= ServiceFile_SaveZipProgress;
 
                     Settings.Remove("latestversionarchive");
                     Settings.SetInt("latestversionarchive", versione);
@@ -283,10 +284,11 @@ namespace RendaVel.Pages.Main
                 }
                 else
                 {
+                    ServiceFile.SaveZipProgress -= ServiceFile_SaveZipProgress;
                     App.ErrorNewArchive = true;
-                    Device.BeginInvokeOnMainThread(() =>
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
-                        DisplayAlert(AppResources.Error, AppResources.ArchiveError, "Ok");
+                        await DisplayAlert(AppResources.Error, AppResources.ArchiveError, "Ok");
                         string ip = DependencyService.Get<IIPAddressManager>().GetIPAddress();
                         Xamarin.Forms.Application.Current.MainPage = App.GetServerListPage(ip);
                         Logger.WriteLine($"[MainPage] MyClient_NewArchive [ERROR] Errore aggiornamento archivio ");
@@ -296,9 +298,9 @@ namespace RendaVel.Pages.Main
             }
             else
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    DisplayAlert(AppResources.PermissionStorageTitle, AppResources.PermissionStorageUnzip, "Ok");
+                    await DisplayAlert(AppResources.PermissionStorageTitle, AppResources.PermissionStorageUnzip, "Ok");
                     serverList();
                 });
                 return;

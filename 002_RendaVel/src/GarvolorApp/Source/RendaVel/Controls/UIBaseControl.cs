@@ -17,7 +17,7 @@ namespace RendaVel.Controls
         {
             myClient = tcpClient;
             
-            if ((baseControl.StringValue != null && baseControl.StringValue != string.Empty) || baseControl.DoubleValue != null)
+            if ((baseControl.StringValue != null && baseControl.StringValue != string.Empty) || baseControl.DoubleValue != null || baseControl is NumberImageControl)
             {
                 label = new Label();
 
@@ -173,7 +173,7 @@ namespace RendaVel.Controls
                 if (bytes != null)
                 {
                     MemoryStream ms = new MemoryStream(bytes);
-                    ImageSource imageSource = ImageSource.FromStream(() => ms);
+                    ImageSource imageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
                     BackgroundImageControl.Source = imageSource;
 
                     layoutControl.Children.Add(
@@ -222,7 +222,7 @@ namespace RendaVel.Controls
                 if (bytes != null)
                 {
                     MemoryStream ms = new MemoryStream(bytes);
-                    ImageSource imageSource = ImageSource.FromStream(() => ms);
+                    ImageSource imageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
 
                     if (BackgroundImageControl == null)
                     {
