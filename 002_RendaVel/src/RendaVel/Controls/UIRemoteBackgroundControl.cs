@@ -14,9 +14,6 @@ namespace RendaVel.Controls
         private ImageBackControl image;
         private ImageBackControl image2;
 
-        private MemoryStream ms1;
-        private MemoryStream ms2;
-
         private Task switchImageTask;
         private Task switchImage2Task;
 
@@ -35,9 +32,6 @@ namespace RendaVel.Controls
         public UIRemoteBackgroundControl(RemoteBackgroundControl remoteControl) : base(null, remoteControl)
         {
             this.layoutControl.Tapped -= LayoutControl_Tapped;
-
-
-            this.ms1 = new MemoryStream(remoteControl.Image);
 
 
             ImageSource source = ImageSource.FromStream(() => new MemoryStream(remoteControl.Image));
@@ -115,8 +109,6 @@ namespace RendaVel.Controls
                 if (this.switchImageTask == null)
                 {
                     this.array2 = newImage;
-                    this.ms2 = new MemoryStream(newImage);
-                    this.ms2.Flush();
 
 
                     ImageSource source2 = ImageSource.FromStream(() => new MemoryStream(newImage));
@@ -149,8 +141,6 @@ namespace RendaVel.Controls
                     if (this.switchImage2Task == null)
                     {
                         this.array1 = newImage;
-                        this.ms1 = new MemoryStream(newImage);
-                        this.ms1.Flush();
 
                         ImageSource source = ImageSource.FromStream(() => new MemoryStream(newImage));
                         this.image.Source = source;

@@ -272,9 +272,10 @@ namespace RendaVel.Pages.Main
 
                 ISaveFile ServiceFile = DependencyService.Get<ISaveFile>();
                 ServiceFile.SaveZipProgress += ServiceFile_SaveZipProgress;
-                if (ServiceFile.SaveZipFile("archivioImmagini.zip", zip))
+                var saved = ServiceFile.SaveZipFile("archivioImmagini.zip", zip);
+                ServiceFile.SaveZipProgress -= ServiceFile_SaveZipProgress;
+                if (saved)
                 {
-                    ServiceFile.SaveZipProgress -= ServiceFile_SaveZipProgress;
 
                     Settings.Remove("latestversionarchive");
                     Settings.SetInt("latestversionarchive", versione);
@@ -284,7 +285,6 @@ namespace RendaVel.Pages.Main
                 }
                 else
                 {
-                    ServiceFile.SaveZipProgress -= ServiceFile_SaveZipProgress;
                     App.ErrorNewArchive = true;
                     Device.BeginInvokeOnMainThread(async () =>
                     {

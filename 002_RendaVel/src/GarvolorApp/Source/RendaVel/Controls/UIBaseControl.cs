@@ -172,7 +172,6 @@ namespace RendaVel.Controls
 
                 if (bytes != null)
                 {
-                    MemoryStream ms = new MemoryStream(bytes);
                     ImageSource imageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
                     BackgroundImageControl.Source = imageSource;
 
@@ -221,7 +220,6 @@ namespace RendaVel.Controls
 
                 if (bytes != null)
                 {
-                    MemoryStream ms = new MemoryStream(bytes);
                     ImageSource imageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
 
                     if (BackgroundImageControl == null)
