@@ -167,11 +167,11 @@ namespace RendaVel.Tests
 				Assert.Equal("", driver.NextFrame("MBA"));
 				var buttons = await OnMain(() => Tree(page.MainButtonContainer).OfType<UIMainButton>().ToList());
 				Assert.Equal(new[] { "ll", "l", "c", "r", "rr" }, buttons.Select(b => b.idButton));
-				Assert.All(new[] { Bytes(buttons[1].image1.Source), Bytes(buttons[1].image1.Source) }, bytes => Assert.Equal(new byte[] { 2, 2 }, bytes));
-				Assert.Equal(new[] { 1, 0.2, 1, 1, 1 }, buttons.Select(b => b.image1.Opacity));
-				await Until(() => !buttons[2].image1.IsVisible, "blink off");
-				await Until(() => buttons[2].image1.IsVisible, "blink on");
-				Assert.True(buttons[0].image1.IsVisible);
+				Assert.All(new[] { Bytes(buttons[1].image.Source), Bytes(buttons[1].image.Source) }, bytes => Assert.Equal(new byte[] { 2, 2 }, bytes));
+				Assert.Equal(new[] { 1, 0.2, 1, 1, 1 }, buttons.Select(b => b.image.Opacity));
+				await Until(() => !buttons[2].image.IsVisible, "blink off");
+				await Until(() => buttons[2].image.IsVisible, "blink on");
+				Assert.True(buttons[0].image.IsVisible);
 
 				await OnMain(() => { buttons[1].SendTapped(new TapEventArgs()); buttons[3].SendTapped(new TapEventArgs()); });
 				Assert.StartsWith("{\"Sender\":{\"Id\":\"r\"", driver.NextFrame("TMB"));

@@ -40,8 +40,8 @@ namespace RendaVel
 			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.Big)) {
 				List<ImageSource> temp = new List<ImageSource> ();
 				for (int k = 0; k < fotogrammi + 1; k++) {
-					string pippo = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
-					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (pippo));
+					string frameUrl = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
+					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (frameUrl));
 					temp.Add (src);
 				}
 				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Big, temp);
@@ -55,8 +55,8 @@ namespace RendaVel
 				imgUrl = path + fileName;
 				fotogrammi = maxFotogramSMALL;
 				for (int k = 0; k < fotogrammi + 1; k++) {
-					string pippo = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
-					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (pippo));
+					string frameUrl = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
+					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (frameUrl));
 					temp.Add (src);
 				}
 				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Small, temp);

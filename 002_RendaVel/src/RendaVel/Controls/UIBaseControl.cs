@@ -120,8 +120,8 @@ namespace RendaVel.Controls
                 var controlHeight = baseControl.Height / (768.0 / App.ScreenHeight);
 
                 layoutControl.WidthRequest = controlWidth;
-                RefactorWidth = controlWidth;
-                RefactorHeight = controlHeight;
+                ScaledWidth = controlWidth;
+                ScaledHeight = controlHeight;
                 layoutControl.HeightRequest = controlHeight;
             }
 
@@ -138,8 +138,8 @@ namespace RendaVel.Controls
 
             if (baseControl.Position != null)
             {
-                RefactorX = baseControl.Position.X / (1366.0 / App.ScreenWidth);
-                RefactorY = baseControl.Position.Y / (768.0 / App.ScreenHeight);
+                ScaledX = baseControl.Position.X / (1366.0 / App.ScreenWidth);
+                ScaledY = baseControl.Position.Y / (768.0 / App.ScreenHeight);
             }
             else
             {
@@ -298,13 +298,13 @@ namespace RendaVel.Controls
             }
         }
 
-        public double RefactorX { get; private set; }
+        public double ScaledX { get; private set; }
 
-        public double RefactorY { get; private set; }
+        public double ScaledY { get; private set; }
 
-        public double RefactorWidth { get; private set; }
+        public double ScaledWidth { get; private set; }
 
-        public double RefactorHeight { get; private set; }
+        public double ScaledHeight { get; private set; }
     }
 
     public class BaseControlLayout : MR.Gestures.RelativeLayout

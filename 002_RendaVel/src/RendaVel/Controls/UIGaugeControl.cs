@@ -67,7 +67,7 @@ namespace RendaVel.Controls
 					this.GaugeValue = gaugeControl.IntValue;
 				}
 
-				circularGauge = this.uIGaugeControl (gaugeControl);
+				circularGauge = this.createCircularGauge (gaugeControl);
 				layoutControl.Children.Add (circularGauge, Constraint.RelativeToParent(
 												(p) =>{
 													return p.X;}),
@@ -188,7 +188,7 @@ namespace RendaVel.Controls
 			return retcolor;
 		}
 
-		private SfCircularGauge uIGaugeControl(GaugeControl control){
+		private SfCircularGauge createCircularGauge(GaugeControl control){
 			SfCircularGauge sfCircularGauge1 = new SfCircularGauge ();
 			// To bind a sample data to the gauge
 			gaugeVM = new GaugeViewModel();
@@ -204,9 +204,9 @@ namespace RendaVel.Controls
 			//Binding Value to the PointerValue
 			Binding valueBinding = new Binding("Value");
 			Binding valueBinding2 = new Binding("Value");
-			Binding valueBinding3 = new Binding("Text");
+			Binding textBinding = new Binding("Text");
 
-			valueBinding3.Source = gaugeVM;
+			textBinding.Source = gaugeVM;
 			valueBinding.Source = gaugeVM;
 			valueBinding2.Source = gaugeVM;
 
@@ -230,7 +230,7 @@ namespace RendaVel.Controls
 			}
 			header1.Position = new Point (0.5, Device.OnPlatform( 0.8, 0.8, 0.8));
 			header1.ForegroundColor = control.HeaderColor==null ? Color.Black : convertGaugeColor(control.HeaderColor.Value);
-			header1.SetBinding(Header.TextProperty, valueBinding3);
+			header1.SetBinding(Header.TextProperty, textBinding);
 			sfCircularGauge1.Headers.Add (header1);
 
 			//Setting Scale 1

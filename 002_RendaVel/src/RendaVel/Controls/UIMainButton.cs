@@ -14,7 +14,7 @@ namespace RendaVel.Controls
 	{
 		public int flagBlink;
 		public int oldTime;
-		public MainButtonBackControl image1;
+		public MainButtonBackControl image;
 
 		public double moltiplicatore;
 
@@ -67,7 +67,7 @@ namespace RendaVel.Controls
 				widthImage = 46*moltiplicatore;
 			}
 
-			image1 = new MainButtonBackControl (){
+			image = new MainButtonBackControl (){
 				HorizontalOptions = LayoutOptions.Center,
 				VerticalOptions = LayoutOptions.Center,
 				Aspect = Aspect.AspectFit,
@@ -78,7 +78,7 @@ namespace RendaVel.Controls
 			};
 			
 		
-            this.Children.Add(image1);
+            this.Children.Add(image);
         }
 
 		private void UIMainButton_Up(object sender, DownUpEventArgs e)
@@ -99,9 +99,9 @@ namespace RendaVel.Controls
 		{
 			Device.BeginInvokeOnMainThread (() => {
 				if (blinkTime > 0)
-					this.image1.IsVisible = !this.image1.IsVisible;
+					this.image.IsVisible = !this.image.IsVisible;
 				else
-					this.image1.IsVisible = true;
+					this.image.IsVisible = true;
 			});
 
 			if (blinkTime > 0) {
@@ -123,11 +123,11 @@ namespace RendaVel.Controls
 			}
         }
 
-		private void setImage1Opacity(){
+		private void setImageOpacity(){
 			if (this.IsEnabled) {
-				image1.Opacity = 1.0;
+				image.Opacity = 1.0;
 			} else {
-				image1.Opacity = 0.2;
+				image.Opacity = 0.2;
 			}
 		}
 
@@ -145,7 +145,7 @@ namespace RendaVel.Controls
             }
 			this.backGroundImage = path;
 			this.IsEnabled = enabled;
-			this.image1.IsEnabled = enabled;
+			this.image.IsEnabled = enabled;
             this.idButton = idButton;
 			this.blinkTime = blinkTime;
 
@@ -164,7 +164,7 @@ namespace RendaVel.Controls
 		}
 
 		public void SetVisibility(bool visible){
-			this.image1.IsVisible = visible;
+			this.image.IsVisible = visible;
 		}
 
 		public MemoryStream ms1;
@@ -176,8 +176,8 @@ namespace RendaVel.Controls
 				return new MemoryStream (arrayImage);
 			});
 
-			this.image1.Source = imgSourceRif;
-			setImage1Opacity ();
+			this.image.Source = imgSourceRif;
+			setImageOpacity ();
 		}
     }
 }

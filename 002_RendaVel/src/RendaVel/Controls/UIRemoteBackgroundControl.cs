@@ -23,8 +23,8 @@ namespace RendaVel.Controls
 
         private byte[] lastImage;
 
-        private byte[] array1;
-        private byte[] array2;
+        private byte[] imageBytes;
+        private byte[] image2Bytes;
 
         private Task updateLastImage;
 
@@ -108,7 +108,7 @@ namespace RendaVel.Controls
 
                 if (this.switchImageTask == null)
                 {
-                    this.array2 = newImage;
+                    this.image2Bytes = newImage;
 
 
                     ImageSource source2 = ImageSource.FromStream(() => new MemoryStream(newImage));
@@ -140,7 +140,7 @@ namespace RendaVel.Controls
                 {
                     if (this.switchImage2Task == null)
                     {
-                        this.array1 = newImage;
+                        this.imageBytes = newImage;
 
                         ImageSource source = ImageSource.FromStream(() => new MemoryStream(newImage));
                         this.image.Source = source;
@@ -179,7 +179,7 @@ namespace RendaVel.Controls
                         Device.BeginInvokeOnMainThread(() =>
                         {
 
-                            if (this.lastImage != this.array1 && this.lastImage != this.array2)
+                            if (this.lastImage != this.imageBytes && this.lastImage != this.image2Bytes)
                             {
                                 props.Image = this.lastImage;
                                 this.UpdateImage(props);

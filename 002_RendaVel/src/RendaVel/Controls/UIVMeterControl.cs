@@ -74,7 +74,7 @@ namespace RendaVel.Controls
 
 					var oldFotogram = FotogramPath;
 					var oldScale = ScalePath;
-					globaltimer_Elapsed();
+					updateScales();
 					ComputeFotogram(false, null);
 					//update only if the controlToUpdate is set -> there were no pictures in the teststand setting when this vmeter was created -> but maybe the user has transfered pics later on into the programm
 					if (controlToUpdate != null)
@@ -98,9 +98,9 @@ namespace RendaVel.Controls
 		/// <summary>
 		/// Updates the shown scale of every vmeter type to the current values.
 		/// </summary>
-		private static void globaltimer_Elapsed()
+		private static void updateScales()
 		{
-			lock (globaltimerLock)
+			lock (vmetersLock)
 			{
 				for (int i = 0; i < enumlen; i++)
 				{
@@ -272,7 +272,7 @@ namespace RendaVel.Controls
 					maxFotogram = maxFotogramSMALL;
 					break;
 			}
-			string nullstring = string.Empty;
+			string fileName = string.Empty;
 			if (vmValue > 0)
 			{
 				decimal currentView;
@@ -296,14 +296,14 @@ namespace RendaVel.Controls
 				{
 					ftgId = 1;
 				}
-				nullstring = ftgId.ToString("0000") + ".png";
-				FotogramPath = fotogramString + nullstring;
+				fileName = ftgId.ToString("0000") + ".png";
+				FotogramPath = fotogramString + fileName;
 			}
 			else if (vmValue == 0)
 			{
 				ftgId = 0;
-				nullstring = ftgId.ToString("0000") + ".png";
-				FotogramPath = fotogramString + nullstring;
+				fileName = ftgId.ToString("0000") + ".png";
+				FotogramPath = fotogramString + fileName;
 			}
 			BookMarkPath = fotogramString + ".png";
 
@@ -626,7 +626,7 @@ namespace RendaVel.Controls
 		{
 			if (vmType != null)
 			{
-				lock (UIVMeterControl.globaltimerLock)
+				lock (UIVMeterControl.vmetersLock)
 				{
 					vmeters[(int)vmType.Value].Remove(this);
 					vmeters[(int)vmType.Value].Add(this);
@@ -641,7 +641,7 @@ namespace RendaVel.Controls
 		{
 			if (vmType != null)
 			{
-				lock (UIVMeterControl.globaltimerLock)
+				lock (UIVMeterControl.vmetersLock)
 				{
 					vmeters[(int)vmType.Value].Remove(this);
 				}
@@ -688,7 +688,7 @@ namespace RendaVel.Controls
 		/// <summary>
 		/// Lock for the lists of registered vmeters
 		/// </summary>
-		private static object globaltimerLock = new object();
+		private static object vmetersLock = new object();
 		/// <summary>
 		/// The amount of different vmeters
 		/// </summary>

@@ -239,8 +239,8 @@ namespace RendaVel.Layouts
             if (numOfTouches != 2)
                 return;
 
-            var currentLayuot = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[0] as RendaVel.Pages.Main.MainPage;
-            var container = currentLayuot.MainButtonContainer;
+            var mainPage = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[0] as RendaVel.Pages.Main.MainPage;
+            var container = mainPage.MainButtonContainer;
             var y = container.Height;
 
             var rectangleContainerClosed = new Rectangle(this.Height, container.Y, container.Width, container.Height);

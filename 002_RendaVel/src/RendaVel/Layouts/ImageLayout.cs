@@ -11,8 +11,8 @@ namespace RendaVel.Layouts
         public UIRemoteBackgroundControl RemoteControl;
         protected string idControl { get; private set; }
         protected Core.Point point { get; private set; }
-        protected double refactorX { get; private set; }
-        protected double refactorY { get; private set; }
+        protected double ratioX { get; private set; }
+        protected double ratioY { get; private set; }
 
         public ImageLayout(Client.Client client, string idLayout, string idControl, RemoteBackgroundControl control, ColorRGB colorBackGround) : base(client, idLayout, colorBackGround)
         {
@@ -30,8 +30,8 @@ namespace RendaVel.Layouts
 
         private void ImageLayout_Tapping(object sender, TapEventArgs e)
         {
-            refactorX = (1366 / App.ScreenWidth);
-            refactorY = (768 / App.ScreenHeight);
+            ratioX = (1366 / App.ScreenWidth);
+            ratioY = (768 / App.ScreenHeight);
             int xImage;
             int yImage = 0;
             double[] position = new double[3];
@@ -45,8 +45,8 @@ namespace RendaVel.Layouts
             {
                 try
                 {
-                    xImage = Convert.ToInt32((x * refactorX));
-                    yImage = Convert.ToInt32((y * refactorY));                    
+                    xImage = Convert.ToInt32((x * ratioX));
+                    yImage = Convert.ToInt32((y * ratioY));                    
                     point = new Core.Point(xImage, yImage);
                 }
                 catch (OverflowException)

@@ -103,10 +103,10 @@ namespace RendaVel.Pages
 		{
 			if (!AddisBusy) {
 				AddisBusy = true;
-				int portF=0;
-				bool error = int.TryParse(port.Text,out portF);
-                if (error) {
-					await AddServer (portF, ipServer.Text, description.Text);
+				int portNumber=0;
+				bool validPort = int.TryParse(port.Text,out portNumber);
+                if (validPort) {
+					await AddServer (portNumber, ipServer.Text, description.Text);
 					await Navigation.PopAsync ();
 				} else {
 					await DisplayAlert (

@@ -24,12 +24,12 @@ namespace RendaVel.Pages
                 Text = AppResources.Send,
                 WidthRequest = 200,
             };
-            Button ButtonVerAras = new Button
+            Button ButtonBack = new Button
             {
                 Text = AppResources.Back,
                 WidthRequest = 200,
             };
-            ButtonVerAras.Clicked += backButton_Clicked;
+            ButtonBack.Clicked += backButton_Clicked;
             switch (userInput.Type)
             {
                 case EnumType.String:
@@ -57,7 +57,7 @@ namespace RendaVel.Pages
                         Orientation = StackOrientation.Horizontal,
                         Children ={
             ButtonInput,
-            ButtonVerAras
+            ButtonBack
             
         }
                     };
@@ -98,7 +98,7 @@ namespace RendaVel.Pages
                 InputNumber,
                 InputEntry,
                 ButtonInput,
-                ButtonVerAras
+                ButtonBack
                 
             }
                     };
@@ -135,7 +135,7 @@ namespace RendaVel.Pages
                 Date,
                 InputPicker,
                 ButtonInput,
-                ButtonVerAras
+                ButtonBack
                 
             }
                     };
@@ -161,7 +161,7 @@ namespace RendaVel.Pages
                 Tempo,
                 TimePicker,
                 ButtonInput,
-                ButtonVerAras
+                ButtonBack
                 
             }
                     };

@@ -41,7 +41,7 @@ namespace RendaVel.Pages
         public static object LockProbing = new object();
 
         private ServerInfo server;
-        private static IAppService serviceScreen = DependencyService.Get<IAppService>();
+        private static IAppService appService = DependencyService.Get<IAppService>();
 		#endregion
 
         public ServerList()
@@ -117,7 +117,7 @@ namespace RendaVel.Pages
 
         private void InfoIcon_Clicked(object sender, EventArgs e)
         {
-            string version = serviceScreen.Version;
+            string version = appService.Version;
             DisplayAlert(AppResources.AppName, "Version: " + version, AppResources.InfoOk);
         }
         protected async override void OnAppearing()

@@ -22,7 +22,7 @@ namespace RendaVel.Pages.Main
         private static readonly object _lockObject = new object();
         private static readonly object _lockLastButtons = new object();
         private static readonly object _lockLastMenuItems = new object();
-        private static readonly object __uiInProgress = new object();
+        private static readonly object _lockUIInProgress = new object();
         private static readonly object _lockLastProps = new object();
 
         private static readonly object _lockLayoutToSet = new object();
@@ -81,7 +81,7 @@ namespace RendaVel.Pages.Main
         Dictionary<string, ControlProperties> lastProps = new Dictionary<string, ControlProperties>();
 
         private RelativeLayout _layoutToSet;
-        protected RelativeLayout layoutToset
+        protected RelativeLayout layoutToSet
         {
             get
             {
@@ -451,7 +451,7 @@ namespace RendaVel.Pages.Main
 
                             foreach (UIBaseControl c in layoutToRender.Controls)
                             {
-                                layoutToRender.Children.Add(c, new Rectangle(c.RefactorX, c.RefactorY, c.RefactorWidth, c.RefactorHeight));
+                                layoutToRender.Children.Add(c, new Rectangle(c.ScaledX, c.ScaledY, c.ScaledWidth, c.ScaledHeight));
                             }
                         }
 
@@ -462,7 +462,7 @@ namespace RendaVel.Pages.Main
                             ((ControlsLayout)layoutToRender).ControlsNumber = new UINumberImageControls(layout.NumberImageControls, myClient);
                             foreach (UINumberImageControl c in ((ControlsLayout)layoutToRender).ControlsNumber)
                             {
-                                layoutToRender.Children.Add(c, new Rectangle(c.RefactorX, c.RefactorY, c.RefactorWidth, c.RefactorHeight));
+                                layoutToRender.Children.Add(c, new Rectangle(c.ScaledX, c.ScaledY, c.ScaledWidth, c.ScaledHeight));
                             }
 
                         }
@@ -473,7 +473,7 @@ namespace RendaVel.Pages.Main
 
                             foreach (UIVMeterControl c in ((ControlsLayout)layoutToRender).ControlsVMeter)
                             {
-                                layoutToRender.Children.Add(c, new Rectangle(c.RefactorX, c.RefactorY, c.RefactorWidth, c.RefactorHeight));
+                                layoutToRender.Children.Add(c, new Rectangle(c.ScaledX, c.ScaledY, c.ScaledWidth, c.ScaledHeight));
                             }
                         }
 
@@ -484,7 +484,7 @@ namespace RendaVel.Pages.Main
 
                             foreach (UIGaugeControl c in ((ControlsLayout)layoutToRender).ControlsGauge)
                             {
-                                layoutToRender.Children.Add(c, new Rectangle(c.RefactorX, c.RefactorY, c.RefactorWidth, c.RefactorHeight));
+                                layoutToRender.Children.Add(c, new Rectangle(c.ScaledX, c.ScaledY, c.ScaledWidth, c.ScaledHeight));
                             }
                         }
                     }
@@ -509,10 +509,10 @@ namespace RendaVel.Pages.Main
                             heightMB = MainButtonContainer.HeightRequest;
                             x = Constraint.Constant(0);
                             y = Constraint.RelativeToView(layoutToRender, (parent, siblings) => {
-                                var y_go = siblings.Bounds.Bottom - heightMB;
+                                var top = siblings.Bounds.Bottom - heightMB;
                                 if (Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet)
-                                     y_go = y_go - 20;
-                                return y_go; });
+                                     top = top - 20;
+                                return top; });
 
                             break;
                         case MainButtons.Position.Left:
@@ -532,7 +532,7 @@ namespace RendaVel.Pages.Main
                     layoutMain.Children.Add(MainButtonContainer, x, y, Constraint.Constant(widthMB), Constraint.Constant(heightMB));
                     CurrentLayout = layoutToRender;
 
-                    layoutToset = layoutMain;
+                    layoutToSet = layoutMain;
 
 
                     myClient.SetRequestUserInput += MyClient_SetRequestUserInput;
@@ -626,16 +626,16 @@ namespace RendaVel.Pages.Main
         private void setLayoutCurrent() {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (layoutToset != null)
+                if (layoutToSet != null)
                 {
                         stopThread(false);
-                        lock (__uiInProgress)
+                        lock (_lockUIInProgress)
                         {
                             UIInProgress = true;
-                            Content = layoutToset;//set
+                            Content = layoutToSet;//set
 
                             Logger.WriteLine($"[MainPage] SetLAyout refreshLastNewValue");
-                            layoutToset = null;
+                            layoutToSet = null;
                             UIInProgress = false;
                         }
                         await startRefreshUI();
@@ -649,7 +649,7 @@ namespace RendaVel.Pages.Main
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    lock (__uiInProgress)
+                    lock (_lockUIInProgress)
                     {
                         UIInProgress = true;
 
@@ -705,19 +705,19 @@ namespace RendaVel.Pages.Main
 
         private void calculateScreenSize()
         {
-            var mayByHeight = (double)(1366 * Height) / 768;
-            var mayByWight = (double)(768 * Width) / 1366;
-            if (mayByHeight > Width)
+            var widthByHeight = (double)(1366 * Height) / 768;
+            var heightByWidth = (double)(768 * Width) / 1366;
+            if (widthByHeight > Width)
             {
-                mayByHeight = Width;
-                mayByWight = (double)(768 * mayByHeight) / 1366;
+                widthByHeight = Width;
+                heightByWidth = (double)(768 * widthByHeight) / 1366;
             }
             else
             {
-                if (mayByWight > App.ScreenHeight)
+                if (heightByWidth > App.ScreenHeight)
                 {
-                    mayByWight = Height;
-                    mayByHeight = (double)(1366 * mayByWight) / 768;
+                    heightByWidth = Height;
+                    widthByHeight = (double)(1366 * heightByWidth) / 768;
                 }
             }
 
