@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using RendaVel.Interface;
 using Client;
 using Core;
+using Core.Consts;
 
 using Syncfusion.Licensing;
 
@@ -33,7 +34,7 @@ namespace RendaVel
 			Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense ("YOUR_SYNCFUSION_LICENSE_KEY");
 			int fotogrammi = maxFotogramBIG;
 			int i=0;
-			string path = "latestversionarchive/pics/vmeter/" + "big/VMB";
+			string path = Consts.LatestVersionArchive + Consts.PathVMeter + "big/VMB";
 			string fileName = i.ToString ("0000") + ".png";
 			string imgUrl = path + fileName;
 			ImageSource src=null;
@@ -50,7 +51,7 @@ namespace RendaVel
 				
 				List<ImageSource> temp = new List<ImageSource> ();
 				src = null;
-				path = "latestversionarchive/pics/vmeter/" + "small/VMS";
+				path = Consts.LatestVersionArchive + Consts.PathVMeter + "small/VMS";
 
 				imgUrl = path + fileName;
 				fotogrammi = maxFotogramSMALL;
@@ -134,7 +135,7 @@ namespace RendaVel
 			}
             if (CurrentPage == "ServerList")
             {
-                MessagingCenter.Send<string>("Refresh", "Refresh");
+                MessagingCenter.Send<string>("Refresh", Consts.Refresh);
             }
         }
 	}

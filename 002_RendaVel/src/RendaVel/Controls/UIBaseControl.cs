@@ -4,6 +4,7 @@ using System;
 using Xamarin.Forms;
 using System.IO;
 using Core;
+using Core.Consts;
 
 namespace RendaVel.Controls
 {
@@ -116,8 +117,8 @@ namespace RendaVel.Controls
 
             if (!baseControl.GetType().Equals(typeof(Core.RemoteBackgroundControl)))
             {
-                var controlWidth = baseControl.Width / (1366.0 / App.ScreenWidth);
-                var controlHeight = baseControl.Height / (768.0 / App.ScreenHeight);
+                var controlWidth = baseControl.Width / (Consts.Width / App.ScreenWidth);
+                var controlHeight = baseControl.Height / (Consts.Height / App.ScreenHeight);
 
                 layoutControl.WidthRequest = controlWidth;
                 ScaledWidth = controlWidth;
@@ -138,8 +139,8 @@ namespace RendaVel.Controls
 
             if (baseControl.Position != null)
             {
-                ScaledX = baseControl.Position.X / (1366.0 / App.ScreenWidth);
-                ScaledY = baseControl.Position.Y / (768.0 / App.ScreenHeight);
+                ScaledX = baseControl.Position.X / (Consts.Width / App.ScreenWidth);
+                ScaledY = baseControl.Position.Y / (Consts.Height / App.ScreenHeight);
             }
             else
             {
@@ -166,7 +167,7 @@ namespace RendaVel.Controls
                 BackgroundImageControl = new Image();
                 BackgroundImageControl.Aspect = Aspect.Fill;
 
-                var imageFileName = "latestversionarchive" + baseControl.IDImageLocalRepository;
+                var imageFileName = Consts.LatestVersionArchive + baseControl.IDImageLocalRepository;
 
                 var bytes = DependencyService.Get<ISaveFile>().GetByteArray(imageFileName);
 
@@ -214,7 +215,7 @@ namespace RendaVel.Controls
 
             if (props.IDImageLocalRepository != null)
             {
-                var imageFileName = "latestversionarchive" + props.IDImageLocalRepository;
+                var imageFileName = Consts.LatestVersionArchive + props.IDImageLocalRepository;
 
                 var bytes = DependencyService.Get<ISaveFile>().GetByteArray(imageFileName);
 

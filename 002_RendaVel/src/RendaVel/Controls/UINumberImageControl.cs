@@ -4,6 +4,7 @@ using RendaVel.Helper;
 using Xamarin.Forms;
 using Client;
 using Core;
+using Core.Consts;
 using System.Globalization;
 using Newtonsoft.Json;
 
@@ -33,7 +34,7 @@ namespace RendaVel.Controls
             Color red = Color.FromRgb(184, 0, 0);
             Color yellow = Color.FromRgb(255, 234, 79);
             Color green = Color.FromRgb(47, 174, 0);
-            string path = "/pics/squares/".ToLower();
+            string path = Consts.PathSquares;
 
 
             switch (alert)

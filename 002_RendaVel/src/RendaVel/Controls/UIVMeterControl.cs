@@ -6,6 +6,7 @@ using Syncfusion.SfGauge.XForms;
 using RendaVel.Layouts;
 using Core;
 using Core.Helper;
+using Core.Consts;
 using Client;
 using RendaVel.Interface;
 using System.Runtime.CompilerServices;
@@ -248,7 +249,7 @@ namespace RendaVel.Controls
 		public void ComputeFotogram(bool isFirst, VMeterControl vMeterControl)
 		{
 			//compute the fotogram
-			var fotogramString = "latestversionarchive/pics/vmeter/";
+			var fotogramString = Consts.LatestVersionArchive + Consts.PathVMeter;
 			switch (vmType)
 			{
 				case VMeterControl.VMeterType.BrakeMaxPressure:
@@ -318,7 +319,7 @@ namespace RendaVel.Controls
 			}
 
 			//compute the scale
-			var scaleString = "latestversionarchive/pics/vmeter/";
+			var scaleString = Consts.LatestVersionArchive + Consts.PathVMeter;
 
 			switch (vmType)
 			{

@@ -3,6 +3,7 @@ namespace RendaVel.Custom
     using System;
     using System.Collections.Generic;
     using Core;
+    using Core.Consts;
     using Newtonsoft.Json;
     using RendaVel.Helpers;
     using Xamarin.Forms;
@@ -70,7 +71,7 @@ namespace RendaVel.Custom
             var item = ((MenuItem)sender);
 
             var list = new List<ServerInfo>();
-            var json = Settings.GetString("ServerInfoList", null);
+            var json = Settings.GetString(Consts.ServerInfoList, null);
             if (!string.IsNullOrWhiteSpace(json))
             {
                 list = JsonConvert.DeserializeObject<List<ServerInfo>>(json);
@@ -78,8 +79,8 @@ namespace RendaVel.Custom
 
             list.RemoveAll(s => s.IPAddress == ((ServerInfo)item.CommandParameter).IPAddress && s.Port == ((ServerInfo)item.CommandParameter).Port);
 
-            Settings.SetString("ServerInfoList", JsonConvert.SerializeObject(list));
-            MessagingCenter.Send("Removed", "ServerRemove");
+            Settings.SetString(Consts.ServerInfoList, JsonConvert.SerializeObject(list));
+            MessagingCenter.Send("Removed", Consts.ServerRemove);
         }
 
         protected override void OnBindingContextChanged()

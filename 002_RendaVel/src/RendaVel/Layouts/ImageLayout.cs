@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Core;
+using Core.Consts;
 using RendaVel.Controls;
 using MR.Gestures;
 
@@ -30,8 +31,8 @@ namespace RendaVel.Layouts
 
         private void ImageLayout_Tapping(object sender, TapEventArgs e)
         {
-            ratioX = (1366 / App.ScreenWidth);
-            ratioY = (768 / App.ScreenHeight);
+            ratioX = (Consts.Width / App.ScreenWidth);
+            ratioY = (Consts.Height / App.ScreenHeight);
             int xImage;
             int yImage = 0;
             double[] position = new double[3];

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using RendaVel.Helpers;
 using Newtonsoft.Json;
 using Core;
+using Core.Consts;
 
 namespace RendaVel.Pages
 {
@@ -39,7 +40,7 @@ namespace RendaVel.Pages
 			};
 
 			port = new Entry {
-				Text=26262.ToString(),
+				Text=Consts.DefaultPort.ToString(),
 				Placeholder = AppResources.PortRequest,
 				Keyboard = Keyboard.Numeric,
 				HeightRequest=Device.OnPlatform(40,50,30)
@@ -125,14 +126,14 @@ namespace RendaVel.Pages
 				ServerType=ServerType.Encrypted
 			};
 			List<ServerInfo> temp = new List<ServerInfo> ();
-			if (Settings.Contains ("ServerInfoList")) {
-				string json = Settings.GetString ("ServerInfoList", null);
+			if (Settings.Contains (Consts.ServerInfoList)) {
+				string json = Settings.GetString (Consts.ServerInfoList, null);
 				if (!string.IsNullOrWhiteSpace (json)) {
 					temp = JsonConvert.DeserializeObject<List<ServerInfo>> (json);
 				}
 			}
 			temp.Insert(0, server);
-			Settings.SetString ("ServerInfoList", JsonConvert.SerializeObject (temp));
+			Settings.SetString (Consts.ServerInfoList, JsonConvert.SerializeObject (temp));
 			App.EnableRefreshProbing = false;
 		}
 		protected override void OnAppearing ()

@@ -11,6 +11,7 @@ using Syncfusion.SfGauge.XForms;
 
 using RendaVel.ViewModels;
 using Core;
+using Core.Consts;
 using Client;
 
 using Plugin.Permissions.Abstractions;
@@ -52,7 +53,7 @@ namespace RendaVel.Pages
         {
             Title = AppResources.ServerList;
             App.CurrentPage = "ServerList";
-            MessagingCenter.Subscribe<string>(this, "ServerRemove",async (si) =>
+            MessagingCenter.Subscribe<string>(this, Consts.ServerRemove,async (si) =>
            {
                if (si == "Removed")
                {
@@ -61,7 +62,7 @@ namespace RendaVel.Pages
                    await getServerList();
                }
            });
-            MessagingCenter.Subscribe<string>(this, "Refresh", async si =>
+            MessagingCenter.Subscribe<string>(this, Consts.Refresh, async si =>
             {
                 App.EnableRefreshProbing = false;
                 serverList.IsRefreshing = false;
@@ -131,10 +132,10 @@ namespace RendaVel.Pages
             }
             else
             {
-                if (RendaVel.Helpers.Settings.Contains("ServerInfoList"))
+                if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                 {
                     List<Core.ServerInfo> serverAdded = null;
-                    serverAdded = JsonConvert.DeserializeObject<List<Core.ServerInfo>>(RendaVel.Helpers.Settings.GetString("ServerInfoList", null));
+                    serverAdded = JsonConvert.DeserializeObject<List<Core.ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
                     if (source != null && source.Count > 0)
                     {
                         source.RemoveAll(si => si.ServerType == ServerType.Auto);
@@ -188,7 +189,7 @@ namespace RendaVel.Pages
             {
                 var source = new List<ServerInfo>();
                 List<ServerInfo> serverAdded = null;
-                if (RendaVel.Helpers.Settings.Contains("ServerInfoList") && source.Count ==0 && RendaVel.Helpers.Settings.GetString("ServerInfoList", null) == "[]")
+                if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList) && source.Count ==0 && RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null) == "[]")
                 {
                     first = false;
                     App.EnableRefreshProbing = true; 
@@ -207,7 +208,7 @@ namespace RendaVel.Pages
                     }
                     first = false;
                 }
-                if (first && !RendaVel.Helpers.Settings.Contains("ServerInfoList"))
+                if (first && !RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -225,9 +226,9 @@ namespace RendaVel.Pages
 					first = false;
                     App.EnableRefreshProbing = true;
                 }
-                if (RendaVel.Helpers.Settings.Contains("ServerInfoList"))
+                if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                 {
-                    serverAdded = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString("ServerInfoList", null));
+                    serverAdded = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
                     if (source != null && source.Count > 0)
                     {
                         source.RemoveAll(si => si.ServerType == ServerType.Auto);
@@ -448,35 +449,35 @@ namespace RendaVel.Pages
                 {
                     ServerInfo serverConfirmed = new ServerInfo() { Port = server.Port, IPAddress = server.IPAddress, Description = server.Description, ServerType = ServerType.Auto, SavedPin = okPin };
                     List<ServerInfo> listaServer = new List<ServerInfo>();
-                    if (RendaVel.Helpers.Settings.Contains("ServerInfoList"))
+                    if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                     {
 
-                        listaServer = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString("ServerInfoList", null));
+                        listaServer = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
 
                     }
                     if (!listaServer.Contains(serverConfirmed))
                     {
                         listaServer.Insert(0, serverConfirmed);
                     }
-                    RendaVel.Helpers.Settings.SetString("ServerInfoList", JsonConvert.SerializeObject(listaServer));
+                    RendaVel.Helpers.Settings.SetString(Consts.ServerInfoList, JsonConvert.SerializeObject(listaServer));
                 }
                 else
                 {
-                    if (RendaVel.Helpers.Settings.Contains("ServerInfoList"))
+                    if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                     {
 
                         List<ServerInfo> listaTemp = null;
-                        listaTemp = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString("ServerInfoList", null));
+                        listaTemp = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
                         listaTemp.RemoveAll(si2 => si2.IPAddress == server.IPAddress);
-                        RendaVel.Helpers.Settings.SetString("ServerInfoList", JsonConvert.SerializeObject(listaTemp));
+                        RendaVel.Helpers.Settings.SetString(Consts.ServerInfoList, JsonConvert.SerializeObject(listaTemp));
 
                     }
                     ServerInfo serverConfirmed = new ServerInfo() { Port = server.Port, IPAddress = server.IPAddress, Description = server.Description, ServerType = ServerType.Auto };
                     List<ServerInfo> listaServer = new List<ServerInfo>();
-                    if (RendaVel.Helpers.Settings.Contains("ServerInfoList"))
+                    if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                     {
 
-                        listaServer = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString("ServerInfoList", null));
+                        listaServer = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
 
                     }
                     if (!listaServer.Contains(serverConfirmed))
@@ -484,7 +485,7 @@ namespace RendaVel.Pages
                         serverConfirmed.SavedPin = okPin;
                         listaServer.Insert(0, serverConfirmed);
                     }
-                    RendaVel.Helpers.Settings.SetString("ServerInfoList", JsonConvert.SerializeObject(listaServer));
+                    RendaVel.Helpers.Settings.SetString(Consts.ServerInfoList, JsonConvert.SerializeObject(listaServer));
                 }
 
                 Device.BeginInvokeOnMainThread(() =>

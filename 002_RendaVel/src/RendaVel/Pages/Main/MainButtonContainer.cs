@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Core;
+using Core.Consts;
 using RendaVel.Controls;
 using MR.Gestures;
 using Client;
@@ -84,7 +85,7 @@ namespace RendaVel.Pages.Main
                 return;
             }
 
-            var iconPath = "latestversionarchive";
+            var iconPath = Consts.LatestVersionArchive;
 
             if (PositionContainer == MainButtons.Position.Bottom)
             { 

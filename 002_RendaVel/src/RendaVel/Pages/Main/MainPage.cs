@@ -6,6 +6,7 @@ using RendaVel.Interface;
 using RendaVel.Layouts;
 using Client;
 using Core;
+using Core.Consts;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
@@ -203,9 +204,9 @@ namespace RendaVel.Pages.Main
             {
                 Insights.Track("MainPage Constructor Task.Factory.StartNew started");
                 int ver = -1;
-                if (Settings.Contains("latestversionarchive"))
+                if (Settings.Contains(Consts.LatestVersionArchive))
                 {
-                    int temp = Settings.GetInt("latestversionarchive", ver);
+                    int temp = Settings.GetInt(Consts.LatestVersionArchive, ver);
                     if (temp != ver)
                     {
                         ver = temp;
@@ -272,13 +273,13 @@ namespace RendaVel.Pages.Main
 
                 ISaveFile ServiceFile = DependencyService.Get<ISaveFile>();
                 ServiceFile.SaveZipProgress += ServiceFile_SaveZipProgress;
-                var saved = ServiceFile.SaveZipFile("archivioImmagini.zip", zip);
+                var saved = ServiceFile.SaveZipFile(Consts.ArchiveZipFileName, zip);
                 ServiceFile.SaveZipProgress -= ServiceFile_SaveZipProgress;
                 if (saved)
                 {
 
-                    Settings.Remove("latestversionarchive");
-                    Settings.SetInt("latestversionarchive", versione);
+                    Settings.Remove(Consts.LatestVersionArchive);
+                    Settings.SetInt(Consts.LatestVersionArchive, versione);
                     App.ErrorNewArchive = false;
 
                     await this.myClient.SendNewArchiveArrived();
@@ -705,19 +706,19 @@ namespace RendaVel.Pages.Main
 
         private void calculateScreenSize()
         {
-            var widthByHeight = (double)(1366 * Height) / 768;
-            var heightByWidth = (double)(768 * Width) / 1366;
+            var widthByHeight = Consts.Width * Height / Consts.Height;
+            var heightByWidth = Consts.Height * Width / Consts.Width;
             if (widthByHeight > Width)
             {
                 widthByHeight = Width;
-                heightByWidth = (double)(768 * widthByHeight) / 1366;
+                heightByWidth = Consts.Height * widthByHeight / Consts.Width;
             }
             else
             {
                 if (heightByWidth > App.ScreenHeight)
                 {
                     heightByWidth = Height;
-                    widthByHeight = (double)(1366 * heightByWidth) / 768;
+                    widthByHeight = Consts.Width * heightByWidth / Consts.Height;
                 }
             }
 
