@@ -34,7 +34,7 @@ namespace RendaVel.Controls
                         displayCoef = 1.0;
                     }
 
-                    label.FontSize = (double)baseControl.FontSize.Value / displayCoef;
+                    label.FontSize = baseControl.FontSize.Value / displayCoef;
                 }
                     
             }
@@ -44,7 +44,7 @@ namespace RendaVel.Controls
                 if (baseControl.TextColor.HasValue)
                 {
                     ColorRGB colorText = baseControl.TextColor.Value;
-                    label.TextColor = Color.FromRgb((int)colorText.r, (int)colorText.g, (int)colorText.b);
+                    label.TextColor = Color.FromRgb(colorText.r, colorText.g, colorText.b);
                 }
             }
 
@@ -112,7 +112,7 @@ namespace RendaVel.Controls
             if (baseControl.BackgroundColor.HasValue && baseControl.IDImageLocalRepository == null)
             {
                 ColorRGB mColor = baseControl.BackgroundColor.Value;
-                this.BackgroundColor = Color.FromRgb((int)mColor.r, (int)mColor.g, (int)mColor.b);
+                this.BackgroundColor = Color.FromRgb(mColor.r, mColor.g, mColor.b);
             }
 
             if (!baseControl.GetType().Equals(typeof(Core.RemoteBackgroundControl)))
@@ -210,7 +210,7 @@ namespace RendaVel.Controls
                     displayCoef = 1.0;
                 }
 
-                label.FontSize = (double)props.FontSize.Value / displayCoef;
+                label.FontSize = props.FontSize.Value / displayCoef;
             }
 
             if (props.IDImageLocalRepository != null)
@@ -245,7 +245,7 @@ namespace RendaVel.Controls
                 && props.IDImageLocalRepository == null
                 )
             {
-                this.BackgroundColor = Color.FromRgb((int)props.BackgroundColor.Value.r, (int)props.BackgroundColor.Value.g, (int)props.BackgroundColor.Value.b);
+                this.BackgroundColor = Color.FromRgb(props.BackgroundColor.Value.r, props.BackgroundColor.Value.g, props.BackgroundColor.Value.b);
 
                 if (BackgroundImageControl != null)
                 {
@@ -263,7 +263,7 @@ namespace RendaVel.Controls
 
             if (props.TextColor.HasValue && label != null)
             {
-                label.TextColor = Color.FromRgb((int)props.TextColor.Value.r, (int)props.TextColor.Value.g, (int)props.TextColor.Value.b);
+                label.TextColor = Color.FromRgb(props.TextColor.Value.r, props.TextColor.Value.g, props.TextColor.Value.b);
             }
 
             if (props.Visible.HasValue)

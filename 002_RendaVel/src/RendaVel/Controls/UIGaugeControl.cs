@@ -400,7 +400,7 @@ namespace RendaVel.Controls
 			if (!(control.ColorRange.r == 255 && control.ColorRange.g == 255 && control.ColorRange.b == 255)) {
 				RangePointer range1 = new RangePointer ();
 				range1.SetBinding (Pointer.ValueProperty, valueBinding2);
-				range1.Color = Color.FromRgb ((int)control.ColorRange.r, (int)control.ColorRange.g, (int)control.ColorRange.b);
+				range1.Color = Color.FromRgb (control.ColorRange.r, control.ColorRange.g, control.ColorRange.b);
 				range1.Thickness = 2.5*orientationCoeff;
 				range1.Offset = 0.92;
 

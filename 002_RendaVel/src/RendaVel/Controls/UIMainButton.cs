@@ -90,8 +90,7 @@ namespace RendaVel.Controls
         {
 			if (this.IsEnabled)
             {
-                var ARGB = Color.Gray;
-                this.BackgroundColor = ARGB.MultiplyAlpha(0.7);
+                this.BackgroundColor = Color.Gray.MultiplyAlpha(0.7);
             }
         }
 

@@ -134,8 +134,8 @@ namespace RendaVel.Controls
 						else
 						{
 							//save the scale as currentscale but don't change (hysteresis) 
-							decimal upper = (decimal)currentscale[i] * (1.0M + (decimal)hysteresis / 100.0M);
-							decimal lower = (decimal)currentscale[i] * (1.0M - (decimal)hysteresis / 100.0M);
+							decimal upper = (decimal)currentscale[i] * (1.0M + hysteresis / 100.0M);
+							decimal lower = (decimal)currentscale[i] * (1.0M - hysteresis / 100.0M);
 							if (uiVM.vmValue > upper || uiVM.vmValue < lower || i == 4)
 							{
 								int newScale = -1;
@@ -313,7 +313,6 @@ namespace RendaVel.Controls
 				//register the images of the vmeter if the size is not yet in the dictionary
 				if (isFirst && !App.VMeterUrl.ContainsKey(vMeterControl.Size))
 				{
-					vMeterControl.Size.ToString();
 					App.VMeterUrl.Add(vMeterControl.Size, Enumerable.Range(0, maxFotogram + 1).Select(k => ImageSource.FromFile(DependencyService.Get<ISaveFile>().GetPathImage(fotogramString + k.ToString("0000") + ".png"))).ToList());
 				}
 			}
@@ -658,7 +657,7 @@ namespace RendaVel.Controls
 			//set the current VM we want to update - there will be only 5 of this objects during runtime
 			controlToUpdate = control;
 			//update the GUI
-			VMValue = (decimal)value;
+			VMValue = value;
 		}
 
 		/// <summary>

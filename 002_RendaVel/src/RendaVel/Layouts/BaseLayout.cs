@@ -42,16 +42,16 @@ namespace RendaVel.Layouts
                 panRecognizer.PanUpdated += OnPanUpdated;
                 this.GestureRecognizers.Add(panRecognizer);
             }
-            this.BackgroundColor = Color.FromRgb((int)colorBackGround.r, (int)colorBackGround.g, (int)colorBackGround.b);
+            this.BackgroundColor = Color.FromRgb(colorBackGround.r, colorBackGround.g, colorBackGround.b);
             idLayout = idlayout;
             menuItems = new List<Core.MenuItem>();
             if (Device.OS == TargetPlatform.Android)
             {
-                Core.MenuItem menuItemClose = new Core.MenuItem(1.ToString(), AppResources.CloseApplication);
+                Core.MenuItem menuItemClose = new Core.MenuItem("1", AppResources.CloseApplication);
                 menuItems.Add(menuItemClose);
             }            
 
-            Core.MenuItem menuItemServer = new Core.MenuItem(2.ToString(), AppResources.ServerList);
+            Core.MenuItem menuItemServer = new Core.MenuItem("2", AppResources.ServerList);
             menuItems.Add(menuItemServer);
 
             this.Panning += BaseLayout_Panning;
@@ -192,11 +192,11 @@ namespace RendaVel.Layouts
             this.menuItems.Clear();
             if (Device.OS == TargetPlatform.Android)
             {
-                Core.MenuItem menuItemClose = new Core.MenuItem(1.ToString(), AppResources.CloseApplication);
+                Core.MenuItem menuItemClose = new Core.MenuItem("1", AppResources.CloseApplication);
                 menuItems.Add(menuItemClose);
             }
 
-            Core.MenuItem menuItemServer = new Core.MenuItem(2.ToString(), AppResources.ServerList);
+            Core.MenuItem menuItemServer = new Core.MenuItem("2", AppResources.ServerList);
             menuItems.Add(menuItemServer);
 
             menuItemsFromMainPage = mi;
@@ -241,10 +241,6 @@ namespace RendaVel.Layouts
 
             var mainPage = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[0] as RendaVel.Pages.Main.MainPage;
             var container = mainPage.MainButtonContainer;
-            var y = container.Height;
-
-            var rectangleContainerClosed = new Rectangle(this.Height, container.Y, container.Width, container.Height);
-
             switch (container.PositionContainer)
             {
                 case MainButtons.Position.Bottom:
@@ -289,7 +285,6 @@ namespace RendaVel.Layouts
                 string[] menuList = new string[menuItems.Count];
                 int index = 0;
                 var listAction = new Dictionary<string, Action>();
-                var menuItemEventarg = new MenuItemEventArgs(null);
 
                 foreach (var menuItem in menuItems)
                 {                                        

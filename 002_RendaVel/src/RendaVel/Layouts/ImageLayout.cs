@@ -20,7 +20,7 @@ namespace RendaVel.Layouts
             if (control.BackgroundColor != null)
             {
                 var color = (ColorRGB)control.BackgroundColor;
-                this.BackgroundColor = Color.FromRgb((int)color.r, (int)color.g, (int)color.b);
+                this.BackgroundColor = Color.FromRgb(color.r, color.g, color.b);
             }
             this.idControl = idControl;
             this.Tapping += ImageLayout_Tapping;
@@ -35,8 +35,7 @@ namespace RendaVel.Layouts
             ratioY = (Consts.Height / App.ScreenHeight);
             int xImage;
             int yImage = 0;
-            double[] position = new double[3];
-            position = GetInfo();
+            double[] position = GetInfo();
             var y = e.Touches[0].Y;
             var x = e.Touches[0].X;
             var currentScale = position[0];

@@ -134,8 +134,7 @@ namespace RendaVel.Pages
             {
                 if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                 {
-                    List<Core.ServerInfo> serverAdded = null;
-                    serverAdded = JsonConvert.DeserializeObject<List<Core.ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
+                    List<Core.ServerInfo> serverAdded = JsonConvert.DeserializeObject<List<Core.ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
                     if (source != null && source.Count > 0)
                     {
                         source.RemoveAll(si => si.ServerType == ServerType.Auto);
@@ -466,8 +465,7 @@ namespace RendaVel.Pages
                     if (RendaVel.Helpers.Settings.Contains(Consts.ServerInfoList))
                     {
 
-                        List<ServerInfo> listaTemp = null;
-                        listaTemp = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
+                        List<ServerInfo> listaTemp = JsonConvert.DeserializeObject<List<ServerInfo>>(RendaVel.Helpers.Settings.GetString(Consts.ServerInfoList, null));
                         listaTemp.RemoveAll(si2 => si2.IPAddress == server.IPAddress);
                         RendaVel.Helpers.Settings.SetString(Consts.ServerInfoList, JsonConvert.SerializeObject(listaTemp));
 

@@ -206,11 +206,7 @@ namespace RendaVel.Pages.Main
                 int ver = -1;
                 if (Settings.Contains(Consts.LatestVersionArchive))
                 {
-                    int temp = Settings.GetInt(Consts.LatestVersionArchive, ver);
-                    if (temp != ver)
-                    {
-                        ver = temp;
-                    }
+                    ver = Settings.GetInt(Consts.LatestVersionArchive, ver);
                 }
                 await myClient.SendCheckZipVersionAsync(ver);
             }, TaskCreationOptions.PreferFairness);
@@ -358,17 +354,17 @@ namespace RendaVel.Pages.Main
                 {
                     lock (_lockLastProps)
                     {
-                        Logger.WriteLine($"{"[MainPage] "}MyClient_SetNewValue [INFO]");
+                        Logger.WriteLine("[MainPage] MyClient_SetNewValue [INFO]");
                         if (lastProps.ContainsKey(props.IdControl))
                         {
-                            Logger.WriteLine($"{"[MainPage] "}MyClient_SetNewValue lastProps[props.IdControl] = " + props.IdControl);
-                            Logger.WriteLine($"{"[MainPage] "}MyClient_SetNewValue props = ",props);
+                            Logger.WriteLine("[MainPage] MyClient_SetNewValue lastProps[props.IdControl] = " + props.IdControl);
+                            Logger.WriteLine("[MainPage] MyClient_SetNewValue props = ",props);
                             lastProps[props.IdControl] = props;
                         }
                         else
                         {
-                            Logger.WriteLine($"{"[MainPage] "}MyClient_SetNewValue lastProps.Add  " + props.IdControl);
-                            Logger.WriteLine($"{"[MainPage] "}MyClient_SetNewValue props = ", props);
+                            Logger.WriteLine("[MainPage] MyClient_SetNewValue lastProps.Add  " + props.IdControl);
+                            Logger.WriteLine("[MainPage] MyClient_SetNewValue props = ", props);
                             lastProps.Add(props.IdControl, props);
                         }
                     }
@@ -376,7 +372,7 @@ namespace RendaVel.Pages.Main
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLine($"{"[MainPage] "}MyClient_SetNewValue [EXCEPTION]",ex);
+                    Logger.WriteLine("[MainPage] MyClient_SetNewValue [EXCEPTION]",ex);
                 }
             });
         }
