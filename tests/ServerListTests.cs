@@ -11,7 +11,7 @@ using static RendaVel.Tests.AppDriver;
 
 namespace RendaVel.Tests
 {
-	public class ServerListJobTests
+	public class ServerListTests
 	{
 		static ServerInfo Saved(string ip, int port, string description)
 			=> new ServerInfo { IPAddress = ip, Port = port, Description = description, ServerType = ServerType.Encrypted };

@@ -22,7 +22,7 @@ using Point = Core.Point;
 
 namespace RendaVel.Tests
 {
-	public class MainPageJobTests
+	public class MainPageTests
 	{
 		internal static Layout ControlsLayout() => new Layout("L2",
 			new List<NumberImageControl> { new NumberImageControl { IdLayout = "L2", IdControl = "n1", Position = new Point(400, 50), Width = 150, Height = 60, DoubleValue = 1, FirstTermOfValidity = 2, SecondTermOfValidity = 4, BackgroundColor = new ColorRGB { b = 255 } } },
