@@ -157,7 +157,7 @@ namespace RendaVel.Pages.Main
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
             };
-            var absolute = new RelativeLayout()
+            var waitLayout = new RelativeLayout()
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill
@@ -176,12 +176,12 @@ namespace RendaVel.Pages.Main
                 }
             };
             
-            absolute.Children.Add(indicator,
+            waitLayout.Children.Add(indicator,
                 Constraint.RelativeToParent((p) => { return p.Width / 2 - indicator.Width / 2; }),
                 Constraint.RelativeToParent((p) => { return p.Height / 2 - indicator.Height / 2 ; }));
-            absolute.Children.Add(activityLabelLayout,Constraint.Constant(4), Constraint.RelativeToView(indicator, (parent, v) => { return v.Y + v.Height + 50; }), Constraint.RelativeToParent((parent) => { return parent.Width-8; }), Constraint.Constant(80));
+            waitLayout.Children.Add(activityLabelLayout,Constraint.Constant(4), Constraint.RelativeToView(indicator, (parent, v) => { return v.Y + v.Height + 50; }), Constraint.RelativeToParent((parent) => { return parent.Width-8; }), Constraint.Constant(80));
 
-            absolute.BackgroundColor = Xamarin.Forms.Color.Aqua;
+            waitLayout.BackgroundColor = Xamarin.Forms.Color.Aqua;
             indicator.Color = Color.Black;
             NavigationPage.SetHasNavigationBar(this, false);
             if (Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet)
@@ -191,7 +191,7 @@ namespace RendaVel.Pages.Main
 
             MainButtonContainer = new MainButtonContainer(myClient, false, MainButtons.Position.Bottom);
 
-            Content = absolute;
+            Content = waitLayout;
             myClient.SetLayout += MyClient_SetLayout;
             myClient.NewArchive += MyClient_NewArchive;
             myClient.SetMenuItem += MyClient_SetMenuItem;
