@@ -116,19 +116,16 @@ namespace RendaVel.Controls
 						{
 							uiVM = vmeters[i][0];
 						}
-						if (quintupletList.Count != 0 && !uiVM.IsWithFixedScales && i == (int)quintupletList[CurrentQuintuplet].Fifth)
+						if (uiVM.usesQuintuplet)
 						{
 							//hier kommt jetz das quintuplet rein, mit dem das aufspringen der Skala bei gewissen Werten überprüft wird
-							if (i == (int)quintupletList[CurrentQuintuplet].Fifth)
+							if (quintupletList[CurrentQuintuplet].Fourth != -1 && uiVM.vmValue >= quintupletList[CurrentQuintuplet].Fourth && quintupletList.Count > CurrentQuintuplet + 1)
 							{
-								if (quintupletList[CurrentQuintuplet].Fourth != -1 && uiVM.vmValue >= quintupletList[CurrentQuintuplet].Fourth && quintupletList.Count > CurrentQuintuplet + 1)
-								{
-									CurrentQuintuplet++;
-								}
-								if (quintupletList[CurrentQuintuplet].Third != -1 && uiVM.vmValue <= quintupletList[CurrentQuintuplet].Third && CurrentQuintuplet > 0)
-								{
-									CurrentQuintuplet--;
-								}
+								CurrentQuintuplet++;
+							}
+							if (quintupletList[CurrentQuintuplet].Third != -1 && uiVM.vmValue <= quintupletList[CurrentQuintuplet].Third && CurrentQuintuplet > 0)
+							{
+								CurrentQuintuplet--;
 							}
 						}
 						else
@@ -278,7 +275,7 @@ namespace RendaVel.Controls
 			{
 				decimal currentView;
 
-				if (quintupletList.Count == 0 || IsWithFixedScales || quintupletList[CurrentQuintuplet].Fifth != vmType)
+				if (!usesQuintuplet)
 				{
 					currentView = (decimal)currentscale[(int)vmType] / (decimal)maxFotogram;
 				}
@@ -340,7 +337,7 @@ namespace RendaVel.Controls
 			}
 			scaleString += vmSide == VMeterControl.VMeterSide.Left ? "L" : "R";
 
-			if (quintupletList.Count == 0 || IsWithFixedScales || quintupletList[CurrentQuintuplet].Fifth != vmType)
+			if (!usesQuintuplet)
 			{
 				scaleString += currentscale[(int)vmType].ToString("0000") + ".png";
 			}
@@ -523,6 +520,11 @@ namespace RendaVel.Controls
 		/// </summary>
 		/// <returns><c>true</c> if this instance is with fixed scales; otherwise, <c>false</c>.</returns>
 		public bool IsWithFixedScales = false;
+
+		/// <summary>
+		/// True when the current quintuplet is for this vmeter's type and its scales are not fixed: then the quintuplet gives the scale
+		/// </summary>
+		private bool usesQuintuplet => quintupletList.Count != 0 && !IsWithFixedScales && quintupletList[CurrentQuintuplet].Fifth == vmType;
 
 		/// <summary>
 		/// The c quintuple list
