@@ -32,35 +32,11 @@ namespace RendaVel
 		public App ()
 		{
 			Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense ("YOUR_SYNCFUSION_LICENSE_KEY");
-			int fotogrammi = maxFotogramBIG;
-			int i=0;
-			string path = Consts.LatestVersionArchive + Consts.PathVMeter + "big/VMB";
-			string fileName = i.ToString ("0000") + ".png";
-			string imgUrl = path + fileName;
-			ImageSource src=null;
 			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.Big)) {
-				List<ImageSource> temp = new List<ImageSource> ();
-				for (int k = 0; k < fotogrammi + 1; k++) {
-					string frameUrl = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
-					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (frameUrl));
-					temp.Add (src);
-				}
-				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Big, temp);
+				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Big, GetFotogramSources (Consts.LatestVersionArchive + Consts.PathVMeter + "big/VMB", maxFotogramBIG));
 			}
 			if (!VMeterUrl.ContainsKey (Core.VMeterControl.VMeterSize.Small)) {
-				
-				List<ImageSource> temp = new List<ImageSource> ();
-				src = null;
-				path = Consts.LatestVersionArchive + Consts.PathVMeter + "small/VMS";
-
-				imgUrl = path + fileName;
-				fotogrammi = maxFotogramSMALL;
-				for (int k = 0; k < fotogrammi + 1; k++) {
-					string frameUrl = imgUrl.Replace(i.ToString ("0000") + ".png", k.ToString ("0000") + ".png");
-					src = ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (frameUrl));
-					temp.Add (src);
-				}
-				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Small, temp);
+				VMeterUrl.Add (Core.VMeterControl.VMeterSize.Small, GetFotogramSources (Consts.LatestVersionArchive + Consts.PathVMeter + "small/VMS", maxFotogramSMALL));
 			}
 
 
@@ -98,6 +74,19 @@ namespace RendaVel
 			}
 
 			MainPage = GetServerListPage (ipaddress);
+		}
+
+		/// <summary>
+		/// Le immagini dei fotogrammi 0..fotogrammi di un vmeter: path + "0000.png", "0001.png", ...
+		/// </summary>
+		public static List<ImageSource> GetFotogramSources (string path, int fotogrammi)
+		{
+			List<ImageSource> temp = new List<ImageSource> ();
+			for (int k = 0; k < fotogrammi + 1; k++) {
+				string frameUrl = path + k.ToString ("0000") + ".png";
+				temp.Add (ImageSource.FromFile (DependencyService.Get<ISaveFile> ().GetPathImage (frameUrl)));
+			}
+			return temp;
 		}
 
         private void App_ModalPopped(object sender, ModalPoppedEventArgs e)

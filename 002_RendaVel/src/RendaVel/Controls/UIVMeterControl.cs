@@ -310,7 +310,7 @@ namespace RendaVel.Controls
 				//register the images of the vmeter if the size is not yet in the dictionary
 				if (isFirst && !App.VMeterUrl.ContainsKey(vMeterControl.Size))
 				{
-					App.VMeterUrl.Add(vMeterControl.Size, Enumerable.Range(0, maxFotogram + 1).Select(k => ImageSource.FromFile(DependencyService.Get<ISaveFile>().GetPathImage(fotogramString + k.ToString("0000") + ".png"))).ToList());
+					App.VMeterUrl.Add(vMeterControl.Size, App.GetFotogramSources(fotogramString, maxFotogram));
 				}
 			}
 
