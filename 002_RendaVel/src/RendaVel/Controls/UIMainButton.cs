@@ -166,11 +166,7 @@ namespace RendaVel.Controls
 			this.image.IsVisible = visible;
 		}
 
-		public MemoryStream ms1;
 		public void UpdateImageFromArray(byte[] arrayImage){
-			ms1 = new MemoryStream (arrayImage);
-			ms1.Flush ();
-
 			ImageSource imgSourceRif = ImageSource.FromStream (() => {
 				return new MemoryStream (arrayImage);
 			});
