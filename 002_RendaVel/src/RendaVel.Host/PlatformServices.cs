@@ -48,10 +48,11 @@ namespace RendaVel.Host
 				using (var zip = ZipFile.OpenRead(zipPath))
 				{
 					var extracted = 0;
+					var root = Path.GetFullPath(archive) + Path.DirectorySeparatorChar;
 					foreach (var entry in zip.Entries)
 					{
 						var target = Path.GetFullPath(Path.Combine(archive, entry.FullName));
-						if (!target.StartsWith(Path.GetFullPath(archive) + Path.DirectorySeparatorChar))
+						if (!target.StartsWith(root))
 							throw new IOException("Voce fuori dalla cartella dell'archivio: " + entry.FullName);
 						Directory.CreateDirectory(Path.GetDirectoryName(target));
 						if (entry.Name.Length > 0)
